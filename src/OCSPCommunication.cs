@@ -1,0 +1,534 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using com.renterix.security;
+using Literales = com.renterix.security.Mensajes.Literales;
+
+namespace com.renterix
+
+{
+    class OCSPCommunication : BaseImp
+    {
+        private int indexEventOCSPCommunication;
+        public List<StadisticsEvent> eventsOCSPCommunication = new List<StadisticsEvent>();
+
+        private string revocationTime = String.Empty;
+        public string RevocationTime
+        {
+            get { return revocationTime; }
+        }
+        private byte[] CertID;
+        private string pathOCSPResponse = String.Empty;
+
+        private string host;
+        public string Host
+        {
+            get { return host; }
+            set { host = value; }
+        }
+
+        private long port;
+        public long Port
+        {
+            get { return port; }
+            set { port = value; }
+        }
+
+        private string proxyHost;
+        public string ProxyHost
+        {
+            get { return proxyHost; }
+            set { proxyHost = value; }
+        }
+
+        private long proxyPort;
+        public long ProxyPort
+        {
+            get { return proxyPort; }
+            set { proxyPort = value; }
+        }
+
+        private string proxyUsername;
+        public string ProxyUsername
+        {
+            get { return proxyUsername; }
+            set { proxyUsername = value; }
+        }
+
+        private string proxyPassword;
+        public string ProxyPassword
+        {
+            get { return proxyPassword; }
+            set { proxyPassword = value; }
+        }
+
+        private string statusDescription;
+        public string StatusDescription
+        {
+            get { return statusDescription; }
+            set { statusDescription = value; }
+        }
+
+        private string response;
+
+        private string Response
+        {
+            get { return response; }
+            set { response = value; }
+        }
+
+        public string PathOCSPResponse
+        {
+            get { return pathOCSPResponse; }
+            set { pathOCSPResponse = value; }
+        }
+
+        /// <summary>
+        /// Send request to the OCSP responder.
+        /// </summary>
+        private void ocspHTTPSRequest(byte[] reqData)
+        {
+
+            WriteEventLog(GetResult(Literales._400012(host, port)),
+                       MethodInfo.GetCurrentMethod());
+
+            bool esPrimeraVez = true;
+            while (true)
+            {
+                IWebProxy wp = System.Net.WebRequest.GetSystemWebProxy();
+
+                if (proxyUsername == null || proxyUsername == String.Empty || proxyUsername.Trim().Length == 0)
+                    proxyUsername = CredentialCache.DefaultNetworkCredentials.UserName;
+                if (proxyPassword == null || proxyPassword == String.Empty || proxyPassword.Trim().Length == 0)
+                    proxyPassword = CredentialCache.DefaultNetworkCredentials.Password;
+                wp.Credentials = new NetworkCredential(proxyUsername, proxyPassword);
+
+                try
+                {
+                    HttpWebRequest request = (HttpWebRequest)System.Net.WebRequest.Create(host);
+                    request.Proxy = wp;
+                    request.Method = "POST";
+                    request.ContentType = "application/ocsp-request";
+                    request.ContentLength = reqData.Length;
+                    request.Credentials = wp.Credentials;
+
+                    Stream dataStream = request.GetRequestStream();
+                    dataStream.Write(reqData, 0, reqData.Length);
+                    dataStream.Close();
+
+                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+
+                    this.statusDescription = response.StatusDescription;
+
+                    Stream ii = response.GetResponseStream();
+                    Encoding encode = System.Text.Encoding.GetEncoding(1252);
+                    StreamReader readStream = new StreamReader(ii, encode);
+                    this.response = readStream.ReadToEnd();
+                    response.Close();
+                    ii.Close();
+                    readStream.Close();
+                    break;
+                }
+                catch (Exception e)
+                {
+                    if (esPrimeraVez)
+                    {
+                        esPrimeraVez = false;
+                        WriteEventLog(GetResult(Literales._400013(host, port)),
+                                   MethodInfo.GetCurrentMethod());
+                        continue;
+                    }
+                    else
+                        throw e;
+                }
+            }
+
+            SaveOCSPResponse();
+        }
+
+        private void SaveOCSPResponse()
+        {
+            if (pathOCSPResponse != String.Empty && pathOCSPResponse != null && Response != null && Response.Length > 0)
+            {
+                try
+                {
+                    AuxFunctions af = new AuxFunctions();
+
+                    af.writeFile(System.Text.Encoding.GetEncoding(1252).GetBytes(Response), pathOCSPResponse);
+                    
+                    WriteEventLog(GetResult(Literales._400014(pathOCSPResponse)),
+                    MethodInfo.GetCurrentMethod());
+                }
+                catch (Exception exc)
+                {                    
+                    WriteEventLog(GetResult(Literales._400015(pathOCSPResponse,exc.Message)),
+                    MethodInfo.GetCurrentMethod());
+                }
+                
+            }
+        }
+
+        /// <summary>
+        /// This method executes the OCSPCommunication process with the OCSP Server.
+        /// </summary>
+        internal int VerificaCertificadoEnCRL(string xml, X509Certificate2 certificado,
+             X509Certificate2 certIssuer)
+        {
+            byte[] resLdap = null;
+            int result = 1;
+
+            ClearStadisticsEvent(ref eventsOCSPCommunication);
+
+            indexEventOCSPCommunication =
+                StartStadisticsEvent(ref eventsOCSPCommunication,
+                StadisticsEventType.ProcessingEvent);
+            try
+            {
+                OrganizationParser op = new OrganizationParser();
+                Organization orgg = op.parse(xml);
+
+
+
+                this.Host = orgg.LDAP_HOST;
+                this.Port = Convert.ToInt64(op.parse(xml).LDAP_PORT, 10);
+                //Proxy no está implementado en C#
+                this.proxyHost = orgg.PROXY_HOST;
+                this.proxyPort = 0;
+                if (op.parse(xml).PROXY_PORT != null && op.parse(xml).PROXY_PORT != String.Empty)
+                    this.proxyPort = Convert.ToInt64(op.parse(xml).PROXY_PORT, 10);
+                this.proxyUsername = orgg.PROXY_USER;
+                this.proxyPassword = orgg.PROXY_PASSWORD;
+
+                revocationTime = String.Empty;
+
+                byte[] reqLDAP = MakeLDAPRequestOCSP(xml, certificado, certIssuer);
+                if (reqLDAP == null)
+                {
+                    this.resultEvent = GetResult(Literales._400001);
+
+                    EndStadisticsEvent(ref eventsOCSPCommunication,
+                                               indexEventOCSPCommunication,
+                                               this.resultEvent);
+                    WriteEventLog(this.resultEvent,
+                               MethodInfo.GetCurrentMethod());
+                    return -1;
+                }
+
+                ocspHTTPSRequest(reqLDAP);
+
+                if (this.StatusDescription != "OK")
+                {
+                    this.resultEvent = GetResult(Literales._400002(this.StatusDescription));
+
+                    EndStadisticsEvent(ref eventsOCSPCommunication,
+                                           indexEventOCSPCommunication,
+                                           this.resultEvent);
+                    WriteEventLog(this.resultEvent,
+                               MethodInfo.GetCurrentMethod());
+                    return -1;
+                }
+
+                WriteEventLog(GetResult(Literales._400016(host, port)), MethodInfo.GetCurrentMethod());
+
+                if (this.Response.Length < 5)
+                {
+                    this.resultEvent = GetResult(Literales._400003(host, port));
+
+                    EndStadisticsEvent(ref eventsOCSPCommunication,
+                                           indexEventOCSPCommunication,
+                                           this.resultEvent);
+                    WriteEventLog(this.resultEvent,
+                               MethodInfo.GetCurrentMethod());
+                    return -1;
+                }
+
+                resLdap = Encoding.GetEncoding(1252).GetBytes(this.Response);
+
+                result = AnalizaLDAPResponse(resLdap);
+            }
+            catch (Exception e)
+            {
+                WriteEventLog(GetResult(Literales._400017(host, port, e.Message)),
+                           MethodInfo.GetCurrentMethod());
+                result = -1;
+            }
+
+
+            if (result == 1)
+            {
+                this.resultEvent = GetResult(Literales._400004(host, port));
+
+                EndStadisticsEvent(ref eventsOCSPCommunication,
+                                       indexEventOCSPCommunication,
+                                       this.resultEvent);
+                WriteEventLog(this.resultEvent,
+                           MethodInfo.GetCurrentMethod());
+            }
+            else
+            {
+                EndStadisticsEvent(ref eventsOCSPCommunication,
+                                       indexEventOCSPCommunication);
+            }
+
+            return result;
+        }
+
+
+        /// <summary>
+        /// This method creates the Request for the OCSP Server.
+        /// </summary>
+        /// <returns>The OCSP Request.</returns>
+        private byte[] MakeLDAPRequestOCSP(string xml,
+            X509Certificate2 certToCheck, X509Certificate2 certIssuer)
+        {
+            WriteEventLog(GetResult(Literales._400018(certToCheck.SerialNumber,certIssuer.SerialNumber)),
+                       MethodInfo.GetCurrentMethod());
+
+            AuxFunctions af = new AuxFunctions();
+
+            if (xml == String.Empty || xml.Trim().Length == 0)
+            {
+                this.resultEvent = GetResult(Literales._400005);
+
+                EndStadisticsEvent(ref eventsOCSPCommunication,
+                                           indexEventOCSPCommunication,
+                                           this.resultEvent);
+                WriteEventLog(this.resultEvent,
+                           MethodInfo.GetCurrentMethod());
+                return null;
+            }
+
+            if (certToCheck == null || certIssuer == null)
+            {
+                this.resultEvent = GetResult(Literales._400006);
+
+                EndStadisticsEvent(ref eventsOCSPCommunication,
+                                           indexEventOCSPCommunication,
+                                           this.resultEvent);
+                WriteEventLog(this.resultEvent,
+                           MethodInfo.GetCurrentMethod());
+                return null;
+            }
+
+            try
+            {
+                byte[] objHashAlgorithm = { 0x30, 0x09, 0x06, 0x05, 0x2b, 0x0e, 0x03, 0x02, 0x1a, 0x05, 0x00 }; //SHA-1
+                byte[] b = new byte[22]; b[0] = 4; b[1] = 20; byte[] issueNameHash = b;
+
+                X500DistinguishedName distinguishedName;
+                distinguishedName = certToCheck.IssuerName;
+                byte[] subject = distinguishedName.RawData;
+                byte[] subjectHash = af.Hash(subject, "SHA1");
+                subjectHash.CopyTo(issueNameHash, 2);
+
+                byte[] c = new byte[22]; c[0] = 4; c[1] = 20; byte[] publicKeyHash = c;
+
+                byte[] issuePK = certIssuer.GetPublicKey();
+                byte[] issuePKHash = af.Hash(issuePK, "SHA1");
+                issuePKHash.CopyTo(publicKeyHash, 2);
+
+                byte[] serialNumber = new byte[] { 0x02, 0x00 }; // inicializacion (veremos a continuacion)
+                string sn = certToCheck.SerialNumber;
+                byte[] anySerial = new byte[sn.Length / 2];
+
+                //Convierte los valores del numero de serie del certificado en su valor hexadecimal.
+                for (int i = 0; i < sn.Length; i = i + 2)
+                {
+                    anySerial[i / 2] = Convert.ToByte(sn.Substring(i, 2), 16);
+                }
+                byte[] serialNumberHash = new byte[anySerial.Length + 2];
+                serialNumber[0] = 0x02;
+                serialNumber[1] = (byte)(anySerial.Length);
+                serialNumber.CopyTo(serialNumberHash, 0);
+                anySerial.CopyTo(serialNumberHash, 2);
+
+                byte[] b1 = new byte[] { 0xa2, 0x51, 0x30, 0x4f, 0x30, 0x4d, 0x06, 0x09, 0x2b, 0x06, 0x01, 0x05, 0x05, 0x07, 0x30, 0x01, 0x02, 0x04, 0x40 };
+                byte[] b2 = new byte[64];
+
+                RandomNumberGenerator rng = RandomNumberGenerator.Create();
+                rng.GetBytes(b2);
+                byte[] externalFieldRequest = new byte[b2.Length + b1.Length];
+                // concatenar los dos arrays
+                b1.CopyTo(externalFieldRequest, 0);
+                b2.CopyTo(externalFieldRequest, b1.Length);
+                
+                
+
+                CertID = null;
+                CertID = new byte[2 + objHashAlgorithm.Length + issueNameHash.Length + publicKeyHash.Length + serialNumberHash.Length];
+
+                CertID[0] = 0x30;
+                CertID[1] = (byte)(objHashAlgorithm.Length + issueNameHash.Length + publicKeyHash.Length + serialNumberHash.Length);
+                objHashAlgorithm.CopyTo(CertID, 2);
+                issueNameHash.CopyTo(CertID, 2 + objHashAlgorithm.Length);
+                publicKeyHash.CopyTo(CertID, 2 + objHashAlgorithm.Length + issueNameHash.Length);
+                serialNumberHash.CopyTo(CertID, 2 + objHashAlgorithm.Length + issueNameHash.Length + publicKeyHash.Length);
+
+                byte[] SingleRequest = new byte[2 + CertID.Length];
+                SingleRequest[0] = 0x30;
+                SingleRequest[1] = (byte)CertID.Length;
+                CertID.CopyTo(SingleRequest, 2);
+
+                byte[] requestList = new byte[2 + SingleRequest.Length];
+                requestList[0] = 0x30;
+                requestList[1] = (byte)SingleRequest.Length;
+                SingleRequest.CopyTo(requestList, 2);
+
+                byte[] TBS = null;
+                int l = (byte)(3 + requestList.Length + externalFieldRequest.Length);
+
+                TBS = new Byte[l];
+                TBS[0] = 0x30;
+                TBS[1] = 0x81;
+                TBS[2] = (byte)(requestList.Length + externalFieldRequest.Length);
+                requestList.CopyTo(TBS, 3);
+                externalFieldRequest.CopyTo(TBS, 3 + requestList.Length);
+
+                byte[] TBSRequest = null;
+
+                TBSRequest = new Byte[3 + TBS.Length];
+                TBSRequest[0] = 0x30;
+                TBSRequest[1] = 0x81;
+                TBSRequest[2] = (byte)TBS.Length;
+                TBS.CopyTo(TBSRequest, 3);
+
+                byte[] Request = TBSRequest;
+           
+            
+
+    
+                return Request;
+            }
+            catch (Exception exc)
+            {
+                this.resultEvent = GetResult(Literales._400007(exc.Message));
+
+                AddResultStadisticsEvent(ref eventsOCSPCommunication,
+                                              indexEventOCSPCommunication,
+                                              this.resultEvent);
+                WriteEventLog(this.resultEvent,
+                           MethodInfo.GetCurrentMethod());
+            }
+            WriteEventLog(GetResult(Literales._400019(certToCheck.SerialNumber,certIssuer.SerialNumber)),
+                       MethodInfo.GetCurrentMethod());
+            return null;
+        }
+
+
+        private int AnalizaLDAPResponse(byte[] resLDAP)
+        {
+            WriteEventLog(GetResult(Literales._400020),
+                             MethodInfo.GetCurrentMethod());
+            AuxFunctions af = new AuxFunctions();
+            int p = 0;
+            int offsetAux = 0;
+            CalculaLongitudASN(resLDAP, p, ref offsetAux);
+            p = p + offsetAux + 1;
+
+            int longitud = CalculaLongitudASN(resLDAP, p, ref offsetAux);
+            p = p + longitud + offsetAux;
+
+            if (resLDAP[p++] != 0x00)
+            {
+                int estado = resLDAP[--p];
+                this.resultEvent = GetResult(Literales._400008(host,port,estado));
+
+                AddResultStadisticsEvent(ref eventsOCSPCommunication,
+                                              indexEventOCSPCommunication,
+                                              this.resultEvent);
+                WriteEventLog(this.resultEvent,
+                           MethodInfo.GetCurrentMethod());
+                return -1;
+            }
+            byte[] c = new byte[2]; c[0] = 0x80; byte[] fieldStatus = c;
+
+            byte[] esPublico = new byte[CertID.Length + 2];
+            Buffer.BlockCopy(CertID, 0, esPublico, 0, CertID.Length);
+            Buffer.BlockCopy(fieldStatus, 0, esPublico, CertID.Length, fieldStatus.Length);
+            string sESPublico = af.FromBytesToString(esPublico);
+            string res = af.FromBytesToString(resLDAP);
+
+            if (res.IndexOf(sESPublico) != -1)
+            {
+                this.resultEvent = GetResult(Literales._400009);
+
+                AddResultStadisticsEvent(ref eventsOCSPCommunication,
+                                              indexEventOCSPCommunication,
+                                              this.resultEvent);
+
+                WriteEventLog(this.resultEvent,
+                                MethodInfo.GetCurrentMethod());
+
+                return 1;
+            }
+
+            byte[] c1 = new byte[1]; c1[0] = 0xa1; byte[] badFiedStatus = c1;
+
+            esPublico = new byte[CertID.Length + 1];
+            Buffer.BlockCopy(CertID, 0, esPublico, 0, CertID.Length);
+            Buffer.BlockCopy(badFiedStatus, 0, esPublico, CertID.Length, badFiedStatus.Length);
+            sESPublico = af.FromBytesToString(esPublico);
+            if (res.Contains(sESPublico))
+            {
+                p = res.IndexOf(sESPublico);
+                revocationTime = res.Substring(p + sESPublico.Length + 3, 15);
+                this.resultEvent = GetResult(Literales._400010(revocationTime));
+
+                AddResultStadisticsEvent(ref eventsOCSPCommunication,
+                                              indexEventOCSPCommunication,
+                                              this.resultEvent);
+
+                WriteEventLog(this.resultEvent,
+                                MethodInfo.GetCurrentMethod());
+                return -6;
+            }
+
+            this.resultEvent = GetResult(Literales._400011);
+
+            AddResultStadisticsEvent(ref eventsOCSPCommunication,
+                                              indexEventOCSPCommunication,
+                                              this.resultEvent);
+            WriteEventLog(this.resultEvent,
+                               MethodInfo.GetCurrentMethod());
+            return -1;
+        }
+
+        private int CalculaLongitudASN(byte[] cadena, int offset, ref int indice)
+        {
+            AuxFunctions af = new AuxFunctions();
+
+            int longitud = 0;
+            switch (cadena[offset + 1])
+            {
+                case 0x81:
+                    {
+                        longitud = cadena[offset + 2];
+                        indice = 2;
+                    }
+                    break;
+                case 0x82:
+                    {
+                        byte[] mp = new byte[2];
+                        mp[0] = cadena[offset + 2];
+                        mp[1] = cadena[offset + 3];
+                        longitud = af.FromBytesToInt(mp, 0, 2);
+                        indice = 3;
+                    }
+                    break;
+                default:
+                    {
+                        longitud = cadena[offset + 1];
+                        indice = 1;
+                    }
+                    break;
+            }
+            return longitud;
+        }
+    }
+}
