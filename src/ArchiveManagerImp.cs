@@ -479,7 +479,7 @@ namespace com.renterix
             this.WriteEventLog(BaseImp.GetResult(Mensajes.Literales._900045), MethodBase.GetCurrentMethod());
             int pos = 0;
             RawData = RawData.Remove(0, 4);
-            pos = RawData.LastIndexOf("\0");//El ultimo caracter de la informacion es un caracter nulo
+            pos = RawData.LastIndexOf('\0');//El ultimo caracter de la informacion es un caracter nulo
             if (pos != -1)
             {
                 RawData = RawData.Remove(pos, 1);

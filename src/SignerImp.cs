@@ -758,7 +758,6 @@ namespace com.renterix
         		cmsSigner = new CmsSigner(SignerCertificate);
         		cmsSigner.IncludeOption = X509IncludeOption.EndCertOnly;
         		cmsSigner.DigestAlgorithm = digestOid;
-        		cmsSigner.Certificate.SignatureAlgorithm.Value = "1.2.840.113549.1.1.1";
         		
         		signedCms.ComputeSignature(cmsSigner, false);
         		signedCms.CheckSignature(true);

@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 using System.Net.Sockets;
 using System.Net;
 using com.renterix.security;
-using System.Net.Configuration;
+using com.renterix.security.Exceptions;
 
 namespace com.renterix
 {

@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+
+namespace com.renterix.security
+{
+    /// <summary>
+    /// Zip archive operations; each returns 1 when done and -1 when it failed.
+    /// </summary>
+    public class Zip
+    {
+        protected int ExtractZip(string zipFile, string targetDirectory)
+        {
+            return Hacer(() => ZipFile.ExtractToDirectory(zipFile, targetDirectory, true));
+        }
+
+        protected int CreateZipFromDirectory(string zipFile, string sourceDirectory)
+        {
+            return Hacer(() =>
+            {
+                File.Delete(zipFile);
+                ZipFile.CreateFromDirectory(sourceDirectory, zipFile);
+            });
+        }
+
+        protected int CreateZipFromFile(string zipFile, string file)
+        {
+            return Hacer(() =>
+            {
+                File.Delete(zipFile);
+                using (ZipArchive zip = ZipFile.Open(zipFile, ZipArchiveMode.Create))
+                {
+                    zip.CreateEntryFromFile(file, Path.GetFileName(file));
+                }
+            });
+        }
+
+        protected int AddFiletoZip(string zipFile, string file)
+        {
+            return Hacer(() =>
+            {
+                using (ZipArchive zip = ZipFile.Open(zipFile, ZipArchiveMode.Update))
+                {
+                    zip.CreateEntryFromFile(file, Path.GetFileName(file));
+                }
+            });
+        }
+
+        protected int RemoveFileFromZip(string zipFile, string entryName)
+        {
+            return Hacer(() =>
+            {
+                using (ZipArchive zip = ZipFile.Open(zipFile, ZipArchiveMode.Update))
+                {
+                    zip.GetEntry(entryName).Delete();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Adds the directory's files under the directory's own name.
+        /// </summary>
+        protected int AddDirectoryToZip(string zipFile, string directory)
+        {
+            return Hacer(() =>
+            {
+                string raiz = Path.GetDirectoryName(Path.GetFullPath(directory).TrimEnd(Path.DirectorySeparatorChar));
+                using (ZipArchive zip = ZipFile.Open(zipFile, ZipArchiveMode.Update))
+                {
+                    foreach (string file in Directory.GetFiles(directory, "*", SearchOption.AllDirectories))
+                    {
+                        zip.CreateEntryFromFile(file, Path.GetRelativePath(raiz, file).Replace(Path.DirectorySeparatorChar, '/'));
+                    }
+                }
+            });
+        }
+
+        private int Hacer(Action operacion)
+        {
+            try
+            {
+                operacion();
+                return 1;
+            }
+            catch (Exception)
+            {
+                return -1;
+            }
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System.Formats.Asn1;
+using System.Formats.Tar;
+using System.IO.Compression;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
+using System.Text;
+using com.renterix;
+using Xunit;
+
+namespace Security.Tests;
+
+[Collection("pki")]
+public class ArchiveManagerTests(Pki pki) : IDisposable
+{
+    readonly string dir = Directory.CreateTempSubdirectory("archive").FullName;
+
+    /// <summary>
+    /// A signed archive as ArchiveManagerImp reads it: the PKCS#7 block, whose signer carries the
+    /// signer XML in attribute 1.9.999.9, then the Base64 of a gzip'd GNU tar.
+    /// </summary>
+    string MakeArchive(bool damaged)
+    {
+        var tar = new MemoryStream();
+        using (var gzip = new GZipStream(tar, CompressionLevel.Optimal, true))
+        using (var writer = new TarWriter(gzip, TarEntryFormat.Gnu))
+        {
+            foreach (var (name, text) in new[] { ("a.txt", "first file"), ("sub/b.txt", "second file, longer") })
+            {
+                writer.WriteEntry(new GnuTarEntry(TarEntryType.RegularFile, name) { DataStream = new MemoryStream(Encoding.ASCII.GetBytes(text)) });
+            }
+        }
+        byte[] data = tar.ToArray();
+
+        string xml = "<?xml version=\"1.0\" encoding=\"iso-8859-1\"?>\r\n<SIGNER><NAME>" + new string('x', 300)
+            + "</NAME><TIMEASCII>" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "</TIMEASCII></SIGNER>\0";
+        var value = new AsnWriter(AsnEncodingRules.DER);
+        value.WriteOctetString(Encoding.Latin1.GetBytes(xml));
+        var cms = new SignedCms(new ContentInfo(data), true);
+        var cmsSigner = new CmsSigner(pki.Signer);
+        cmsSigner.SignedAttributes.Add(new AsnEncodedData("1.9.999.9", value.Encode()));
+        cms.ComputeSignature(cmsSigner);
+        byte[] pkcs7 = cms.Encode();
+        if (damaged) pkcs7[^1] ^= 1;
+
+        string path = Path.Combine(dir, "archive.sig");
+        File.WriteAllText(path, "-----BEGIN PKCS7-----\r\n" + Convert.ToBase64String(pkcs7, Base64FormattingOptions.InsertLineBreaks)
+            + "\r\n-----END PKCS7-----\r\n" + Convert.ToBase64String(data, Base64FormattingOptions.InsertLineBreaks), Encoding.Latin1);
+        return path;
+    }
+
+    [Fact]
+    public void ExtractsAndVerifiesSignedArchive()
+    {
+        string archive = MakeArchive(false), output = Path.Combine(dir, "out");
+        Directory.CreateDirectory(output);
+        var manager = new ArchiveManagerImp();
+
+        Assert.Equal(1, manager.VerifyArchive(archive, output, 0));
+        Assert.Equal("first file", File.ReadAllText(Path.Combine(output, "a.txt")));
+        Assert.Equal("second file, longer", File.ReadAllText(Path.Combine(output, "sub", "b.txt")));
+        Assert.Equal(1, manager.VerifyArchive(archive, output, 2));
+
+        string signers = null;
+        Assert.Equal(1, manager.GetSignersData(archive, ref signers));
+        Assert.StartsWith("<?xml version=\"1.0\" encoding=\"iso-8859-1\"?>\r\n<FILEDATAS>\r\n<SIGNER>", signers);
+        Assert.Contains("<TIMEASCII>", signers);
+    }
+
+    [Fact]
+    public void RefusesDamagedSignatureAndBadArguments()
+    {
+        string archive = MakeArchive(true);
+        var manager = new ArchiveManagerImp();
+
+        Assert.Equal(-2, manager.VerifyArchive(archive, dir, 2));
+        Assert.Equal(-3, manager.VerifyArchive(archive, dir, 1));
+        Assert.Equal(-4, manager.VerifyArchive(Path.Combine(dir, "missing"), dir, 0));
+    }
+
+    public void Dispose() => Directory.Delete(dir, true);
+}
