@@ -13,7 +13,7 @@ namespace Security.Tests;
 /// qualified signer with their keys in CurrentUser\My; a TSA certificate (public part in My too),
 /// and PEM files of the root and the TSA for openssl. All is removed again at the end.
 /// </summary>
-public sealed class Pki : IDisposable
+public sealed partial class Pki : IDisposable
 {
     public readonly string Id = Guid.NewGuid().ToString("N")[..8];
     public readonly string Dir = Directory.CreateTempSubdirectory("pki").FullName;
@@ -25,7 +25,7 @@ public sealed class Pki : IDisposable
 
     public Pki()
     {
-        using RSA rootKey = RSA.Create(2048);
+        RSA rootKey = RSA.Create(2048);
         var rootRequest = new CertificateRequest("CN=Security Test Root " + Id, rootKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         rootRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
         rootRequest.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.KeyCertSign | X509KeyUsageFlags.CrlSign, true));
@@ -49,23 +49,28 @@ public sealed class Pki : IDisposable
         File.WriteAllText(Path.Combine(Dir, "ca.key"), rootKey.ExportPkcs8PrivateKeyPem());
         File.WriteAllText(Path.Combine(Dir, "tsa.crt"), Tsa.ExportCertificatePem());
         File.WriteAllText(Path.Combine(Dir, "tsa.key"), Tsa.GetRSAPrivateKey().ExportPkcs8PrivateKeyPem());
+        File.WriteAllText(Path.Combine(Dir, "signer.crt"), Signer.ExportCertificatePem());
+        File.WriteAllText(Path.Combine(Dir, "revoked.crt"), Revoked.ExportCertificatePem());
 
         Change(StoreName.Root, s => s.Add(Root));
         Change(StoreName.My, s => s.AddRange(new X509Certificate2Collection { Signer, Revoked, Qualified, X509CertificateLoader.LoadCertificate(Tsa.RawData) }));
+    }
 
-        X509Certificate2 Issue(string cn, X509Extension extra = null)
-        {
-            using RSA key = RSA.Create(2048);
-            var request = new CertificateRequest("CN=" + cn + ", O=Security Tests", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.NonRepudiation, true));
-            request.CertificateExtensions.Add(X509AuthorityKeyIdentifierExtension.CreateFromCertificate(Root, true, false));
-            if (extra != null) request.CertificateExtensions.Add(extra);
-            byte[] serial = RandomNumberGenerator.GetBytes(8);
-            serial[0] = (byte)(serial[0] & 0x7F | 0x10);
-            using X509Certificate2 issued = request.Create(Root, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30), serial);
-            return X509CertificateLoader.LoadPkcs12(issued.CopyWithPrivateKey(key).Export(X509ContentType.Pfx), null,
-                X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
-        }
+    /// <summary>
+    /// A certificate issued by the root, with its key.
+    /// </summary>
+    public X509Certificate2 Issue(string cn, params X509Extension[] extra)
+    {
+        using RSA key = RSA.Create(2048);
+        var request = new CertificateRequest("CN=" + cn + ", O=Security Tests", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        request.CertificateExtensions.Add(new X509KeyUsageExtension(X509KeyUsageFlags.DigitalSignature | X509KeyUsageFlags.NonRepudiation, true));
+        request.CertificateExtensions.Add(X509AuthorityKeyIdentifierExtension.CreateFromCertificate(Root, true, false));
+        foreach (X509Extension extension in extra) request.CertificateExtensions.Add(extension);
+        byte[] serial = RandomNumberGenerator.GetBytes(8);
+        serial[0] = (byte)(serial[0] & 0x7F | 0x10);
+        using X509Certificate2 issued = request.Create(Root, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30), serial);
+        return X509CertificateLoader.LoadPkcs12(issued.CopyWithPrivateKey(key).Export(X509ContentType.Pfx), null,
+            X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
     }
 
     public string PemPath(string name) => Path.Combine(Dir, name);
@@ -79,6 +84,7 @@ public sealed class Pki : IDisposable
 
     public void Dispose()
     {
+        StopHosts();
         Change(StoreName.My, s => s.RemoveRange(new X509Certificate2Collection { Signer, Revoked, Qualified, Tsa }));
         Change(StoreName.Root, s => s.Remove(Root));
         Directory.Delete(Dir, true);

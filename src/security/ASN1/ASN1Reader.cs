@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+
+namespace com.renterix.security
+{
+    /// <summary>
+    /// Base of the ASN.1 readers: decoding gives 1, or -1 when the input is not the reader's
+    /// structure; the getters read the last structure decoded.
+    /// </summary>
+    public abstract class ASN1Reader
+    {
+        public int DecodeBase64(string base64)
+        {
+            return Decodificar(() => Convert.FromBase64String(base64));
+        }
+
+        /// <summary>
+        /// The file may hold DER, Base64 or PEM.
+        /// </summary>
+        public int DecodeByPath(string path)
+        {
+            return Decodificar(() => ASN1Fields.ReadInput(File.ReadAllBytes(path)));
+        }
+
+        private int Decodificar(Func<byte[]> leer)
+        {
+            Reset();
+            try
+            {
+                Decode(leer());
+                return 1;
+            }
+            catch (Exception)
+            {
+                Reset();
+                return -1;
+            }
+        }
+
+        /// <summary>
+        /// Throws when the bytes are not the reader's structure.
+        /// </summary>
+        protected abstract void Decode(byte[] der);
+
+        protected abstract void Reset();
+    }
+}

@@ -1,0 +1,105 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
+using Xunit;
+
+namespace Security.Tests;
+
+/// <summary>
+/// The hosts the jobs talk to, started on 127.0.0.1 when a test first needs them and stopped at
+/// the end: the TSA stand-in (stubs/TsaServer, over openssl ts) and openssl itself.
+/// </summary>
+public sealed partial class Pki
+{
+    readonly List<Process> hosts = new();
+    int tsaHttpPort, tsaXmlPort;
+
+    public string TsaUrl { get { StartTsa(); return $"http://127.0.0.1:{tsaHttpPort}/"; } }
+    public int TsaXmlPort { get { StartTsa(); return tsaXmlPort; } }
+
+    void StartTsa()
+    {
+        if (tsaHttpPort != 0) return;
+        string server = Path.Combine(AppContext.BaseDirectory, "TsaServer.dll");
+        Process tsa = Start("dotnet", server, PemPath("tsa.crt"), PemPath("tsa.key"));
+        tsaHttpPort = int.Parse(tsa.StandardOutput.ReadLine().Split(' ')[1]);
+        tsaXmlPort = int.Parse(tsa.StandardOutput.ReadLine().Split(' ')[1]);
+    }
+
+    Process Start(string program, params string[] arguments)
+    {
+        var start = new ProcessStartInfo(program, arguments) { RedirectStandardOutput = true, RedirectStandardError = true };
+        Process process = Process.Start(start);
+        hosts.Add(process);
+        return process;
+    }
+
+    void StopHosts()
+    {
+        foreach (Process host in hosts)
+        {
+            host.Kill(true);
+            host.WaitForExit();
+        }
+    }
+
+    /// <summary>
+    /// When the revoked signer was revoked (keyCompromise), to the second.
+    /// </summary>
+    public readonly DateTime RevokedAt = DateTime.UtcNow.AddHours(-1).AddTicks(-(DateTime.UtcNow.Ticks % TimeSpan.TicksPerSecond));
+
+    /// <summary>
+    /// The responder's index.txt: the signers valid, the revoked one revoked.
+    /// </summary>
+    string OcspIndex()
+    {
+        string index = PemPath("index.txt");
+        if (!File.Exists(index))
+        {
+            static string Line(X509Certificate2 cert, string status, string revoked) =>
+                $"{status}\t{cert.NotAfter.ToUniversalTime():yyMMddHHmmss}Z\t{revoked}\t{cert.SerialNumber}\tunknown\t/CN={cert.GetNameInfo(X509NameType.SimpleName, false)}\n";
+            File.WriteAllText(index, Line(Signer, "V", "") + Line(Qualified, "V", "") + Line(Revoked, "R", $"{RevokedAt:yyMMddHHmmss}Z,keyCompromise"));
+        }
+        return index;
+    }
+
+    /// <summary>
+    /// The OCSP response of openssl's responder for a certificate file of the PKI's folder.
+    /// </summary>
+    public byte[] OcspResponse(string certFile)
+    {
+        Openssl("ocsp", "-issuer", "ca.crt", "-cert", certFile, "-reqout", "request.der");
+        Openssl("ocsp", "-index", OcspIndex(), "-rsigner", "ca.crt", "-rkey", "ca.key", "-CA", "ca.crt", "-ndays", "1",
+            "-reqin", "request.der", "-respout", "response.der");
+        return File.ReadAllBytes(PemPath("response.der"));
+    }
+
+    /// <summary>
+    /// Runs openssl in the PKI's folder and fails the test when it fails.
+    /// </summary>
+    public void Openssl(params string[] arguments)
+    {
+        using Process process = Process.Start(new ProcessStartInfo("openssl", arguments) { WorkingDirectory = Dir, RedirectStandardError = true });
+        string errors = process.StandardError.ReadToEnd();
+        process.WaitForExit();
+        Assert.True(process.ExitCode == 0, errors);
+    }
+
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    /// <summary>
+    /// The connection configuration the library reads, with the elements given.
+    /// </summary>
+    public static string Config(params (string Name, string Value)[] elements)
+    {
+        return "<ORGANIZATION>" + string.Concat(elements.Select(e => $"<{e.Name}>{e.Value}</{e.Name}>")) + "</ORGANIZATION>";
+    }
+}
