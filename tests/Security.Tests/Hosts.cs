@@ -15,7 +15,8 @@ public sealed partial class Pki
     readonly List<Process> hosts = new();
     int tsaHttpPort, tsaXmlPort;
 
-    public string TsaUrl { get { StartTsa(); return $"http://127.0.0.1:{tsaHttpPort}/"; } }
+    public string TsaUrl => $"http://127.0.0.1:{TsaHttpPort}/";
+    public int TsaHttpPort { get { StartTsa(); return tsaHttpPort; } }
     public int TsaXmlPort { get { StartTsa(); return tsaXmlPort; } }
 
     void StartTsa()
@@ -42,6 +43,45 @@ public sealed partial class Pki
             host.Kill(true);
             host.WaitForExit();
         }
+    }
+
+    (int, string, string) proxy;
+
+    /// <summary>
+    /// tinyproxy, an HTTP CONNECT proxy with basic authentication: its port, user and password.
+    /// </summary>
+    public (int Port, string User, string Password) Proxy
+    {
+        get
+        {
+            if (proxy.Item1 == 0)
+            {
+                int port = FreePort();
+                string config = PemPath("tinyproxy.conf");
+                File.WriteAllText(config, $"Port {port}\nListen 127.0.0.1\nTimeout 30\nMaxClients 10\nAllow 127.0.0.1\nBasicAuth tester secret\n");
+                Process process = Start("tinyproxy", "-d", "-c", config);
+                WaitForPort(port);
+                proxy = (port, "tester", "secret");
+            }
+            return proxy;
+        }
+    }
+
+    static void WaitForPort(int port)
+    {
+        for (int i = 0; i < 100; i++)
+        {
+            try
+            {
+                using var client = new TcpClient("127.0.0.1", port);
+                return;
+            }
+            catch (SocketException)
+            {
+                Thread.Sleep(100);
+            }
+        }
+        Assert.Fail("nothing listens on port " + port);
     }
 
     /// <summary>
