@@ -454,7 +454,7 @@ namespace com.renterix
             string sESPublico = af.FromBytesToString(esPublico);
             string res = af.FromBytesToString(resLDAP);
 
-            if (res.IndexOf(sESPublico) != -1)
+            if (res.IndexOf(sESPublico, StringComparison.Ordinal) != -1)
             {
                 this.resultEvent = GetResult(Literales._400009);
 
@@ -476,7 +476,7 @@ namespace com.renterix
             sESPublico = af.FromBytesToString(esPublico);
             if (res.Contains(sESPublico))
             {
-                p = res.IndexOf(sESPublico);
+                p = res.IndexOf(sESPublico, StringComparison.Ordinal);
                 revocationTime = res.Substring(p + sESPublico.Length + 3, 15);
                 this.resultEvent = GetResult(Literales._400010(revocationTime));
 

@@ -38,6 +38,7 @@ public sealed partial class Pki
 
     void StopHosts()
     {
+        ocsp?.Stop();
         foreach (Process host in hosts)
         {
             host.Kill(true);
@@ -59,7 +60,7 @@ public sealed partial class Pki
                 int port = FreePort();
                 string config = PemPath("tinyproxy.conf");
                 File.WriteAllText(config, $"Port {port}\nListen 127.0.0.1\nTimeout 30\nMaxClients 10\nAllow 127.0.0.1\nBasicAuth tester secret\n");
-                Process process = Start("tinyproxy", "-d", "-c", config);
+                Start("tinyproxy", "-d", "-c", config);
                 WaitForPort(port);
                 proxy = (port, "tester", "secret");
             }
@@ -85,12 +86,12 @@ public sealed partial class Pki
     }
 
     /// <summary>
-    /// When the revoked signer was revoked (keyCompromise), to the second.
+    /// When the revoked signer was revoked (keyCompromise), to the second. The date lies ahead, so that a timestamp of now is before it.
     /// </summary>
-    public readonly DateTime RevokedAt = DateTime.UtcNow.AddHours(-1).AddTicks(-(DateTime.UtcNow.Ticks % TimeSpan.TicksPerSecond));
+    public readonly DateTime RevokedAt = DateTime.UtcNow.AddDays(1).AddTicks(-(DateTime.UtcNow.Ticks % TimeSpan.TicksPerSecond));
 
     /// <summary>
-    /// The responder's index.txt: the signers valid, the revoked one revoked.
+    /// The responder's index.txt: the signers and the TSA valid, the revoked signer revoked.
     /// </summary>
     string OcspIndex()
     {
@@ -99,9 +100,64 @@ public sealed partial class Pki
         {
             static string Line(X509Certificate2 cert, string status, string revoked) =>
                 $"{status}\t{cert.NotAfter.ToUniversalTime():yyMMddHHmmss}Z\t{revoked}\t{cert.SerialNumber}\tunknown\t/CN={cert.GetNameInfo(X509NameType.SimpleName, false)}\n";
-            File.WriteAllText(index, Line(Signer, "V", "") + Line(Qualified, "V", "") + Line(Revoked, "R", $"{RevokedAt:yyMMddHHmmss}Z,keyCompromise"));
+            File.WriteAllText(index, Line(Signer, "V", "") + Line(Qualified, "V", "") + Line(Tsa, "V", "") + Line(Revoked, "R", $"{RevokedAt:yyMMddHHmmss}Z,keyCompromise"));
         }
         return index;
+    }
+
+    HttpListener ocsp;
+
+    /// <summary>
+    /// openssl's OCSP responder over the index, signing with the root. openssl 3.0 binds its own
+    /// responder (-port) to every interface, so the requests come in here, on 127.0.0.1, and each
+    /// is answered by openssl ocsp -reqin/-respout.
+    /// </summary>
+    public string OcspUrl
+    {
+        get
+        {
+            if (ocsp == null)
+            {
+                ocsp = new HttpListener();
+                ocsp.Prefixes.Add($"http://127.0.0.1:{FreePort()}/");
+                ocsp.Start();
+                Task.Run(async () =>
+                {
+                    while (ocsp.IsListening)
+                    {
+                        HttpListenerContext context = await ocsp.GetContextAsync();
+                        var request = new MemoryStream();
+                        context.Request.InputStream.CopyTo(request);
+                        byte[] response = OcspRespond(request.ToArray());
+                        context.Response.ContentType = "application/ocsp-response";
+                        context.Response.OutputStream.Write(response);
+                        context.Response.Close();
+                    }
+                });
+            }
+            return ocsp.Prefixes.First();
+        }
+    }
+
+    bool sntp;
+
+    /// <summary>
+    /// chronyd serving its local clock by SNTP on 127.0.0.1:123.
+    /// </summary>
+    public string SntpServer
+    {
+        get
+        {
+            if (!sntp)
+            {
+                string config = PemPath("chrony.conf");
+                File.WriteAllText(config, $"local stratum 10\nallow 127.0.0.1\nbindaddress 127.0.0.1\nport 123\ncmdport 0\npidfile {PemPath("chronyd.pid")}\n");
+                Start("chronyd", "-x", "-d", "-u", "root", "-f", config);
+                Thread.Sleep(500);
+                sntp = true;
+            }
+            return "127.0.0.1";
+        }
     }
 
     /// <summary>
@@ -110,9 +166,18 @@ public sealed partial class Pki
     public byte[] OcspResponse(string certFile)
     {
         Openssl("ocsp", "-issuer", "ca.crt", "-cert", certFile, "-reqout", "request.der");
-        Openssl("ocsp", "-index", OcspIndex(), "-rsigner", "ca.crt", "-rkey", "ca.key", "-CA", "ca.crt", "-ndays", "1",
-            "-reqin", "request.der", "-respout", "response.der");
-        return File.ReadAllBytes(PemPath("response.der"));
+        return OcspRespond(File.ReadAllBytes(PemPath("request.der")));
+    }
+
+    byte[] OcspRespond(byte[] request)
+    {
+        lock (hosts)
+        {
+            File.WriteAllBytes(PemPath("query.der"), request);
+            Openssl("ocsp", "-index", OcspIndex(), "-rsigner", "ca.crt", "-rkey", "ca.key", "-CA", "ca.crt", "-ndays", "1",
+                "-reqin", "query.der", "-respout", "answer.der");
+            return File.ReadAllBytes(PemPath("answer.der"));
+        }
     }
 
     /// <summary>

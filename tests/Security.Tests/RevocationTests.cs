@@ -1,0 +1,111 @@
+using System.Security.Cryptography;
+using com.renterix;
+using Xunit;
+
+namespace Security.Tests;
+
+[Collection("pki")]
+public class RevocationTests(Pki pki) : IDisposable
+{
+    readonly string dir = Directory.CreateTempSubdirectory("revocation").FullName;
+    readonly byte[] content = RandomNumberGenerator.GetBytes(1000);
+
+    (string, string)[] Ocsp => new[] { ("LDAP_HOST", pki.OcspUrl), ("LDAP_PORT", new Uri(pki.OcspUrl).Port.ToString()) };
+    (string, string)[] Tsa => new[] { ("TSA_HOST", pki.TsaUrl), ("TSA_PORT", pki.TsaHttpPort.ToString()) };
+
+    string ContentFile()
+    {
+        string path = Path.Combine(dir, "content.bin");
+        File.WriteAllBytes(path, content);
+        return path;
+    }
+
+    SignerImp Signer(string cn, string config)
+    {
+        var signer = new SignerImp();
+        signer.SetLDAPConf(config);
+        Assert.Equal(1, signer.SetSigner(cn, "SHA1"));
+        signer.SetContentPath(ContentFile());
+        return signer;
+    }
+
+    [Fact]
+    public void IsRevoquedAsksTheOcspResponder()
+    {
+        var tsa = new TimeStampImp();
+        string config = Pki.Config(Ocsp), saved = Path.Combine(dir, "response.der");
+
+        Assert.Equal(1, tsa.isRevoqued(pki.Signer, config, saved));
+        var response = new ASN1OCSPResponse();
+        Assert.Equal(1, response.DecodeByPath(saved));
+        Assert.Equal(pki.Signer.SerialNumber, response.GetRespCertIDSerialNumber(0));
+
+        Assert.Equal(-106, tsa.isRevoqued(pki.Revoked, config));
+        Assert.Equal(pki.RevokedAt.ToString("yyyyMMddHHmmss'Z'"), tsa.RevocationTime);
+        Assert.Equal(-104, tsa.isRevoqued(pki.Signer, Pki.Config(("LDAP_HOST", $"http://127.0.0.1:{Pki.FreePort()}/"))));
+        Assert.Equal(-101, tsa.isRevoqued(pki.Signer, ""));
+    }
+
+    [Fact]
+    public void ChecksSignerAtATimeAndAgainstRevocation()
+    {
+        string config = Pki.Config(Ocsp);
+        string now = DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+
+        Assert.Equal(1, Signer(pki.SignerCN, config).isValidNorevoquedSignerCertificate(now, config));
+        Assert.Equal(0, Signer(pki.SignerCN, config).isValidNorevoquedSignerCertificate(DateTime.UtcNow.AddDays(-10).ToString("yyyy-MM-ddTHH:mm:ssZ"), config));
+        Assert.Equal(0, Signer(pki.RevokedCN, config).isValidNorevoquedSignerCertificate(now, config));
+    }
+
+    [Fact]
+    public void SigningChecksRevocation()
+    {
+        string config = Pki.Config(Ocsp.Concat(Tsa).ToArray());
+
+        Assert.Equal(1, Signer(pki.SignerCN, config).Create(3));
+        Assert.Equal(100 - 106, Signer(pki.RevokedCN, config).Create(3));
+        Assert.Equal(1, Signer(pki.SignerCN, config).Create(1));
+        Assert.Equal(100 - 106, Signer(pki.RevokedCN, config).CreateSignHash(pki.RevokedCN, "SHA1", Convert.ToBase64String(SHA1.HashData(content)), 3));
+    }
+
+    [Fact]
+    public void VerifierChecksRevocationAndTheTimeOfTheTimestamp()
+    {
+        string config = Pki.Config(Ocsp.Concat(Tsa).ToArray());
+        Verifier Verifier(string cn)
+        {
+            SignerImp signer = Signer(cn, config);
+            Assert.Equal(1, signer.Create(4));
+            var verifier = new Verifier();
+            verifier.SetLDAPConf(config);
+            verifier.SetHeader(signer.GetPKCS7());
+            verifier.SetContentPath(ContentFile());
+            return verifier;
+        }
+
+        Assert.Equal(1, Verifier(pki.SignerCN).Verify(3));
+        Assert.Equal(1, Verifier(pki.SignerCN).Verify(1));
+        Verifier revoked = Verifier(pki.RevokedCN);
+        Assert.Equal(100 - 106, revoked.Verify(3));
+
+        var tsa = new TimeStampImp();
+        Assert.Equal(1, tsa.CreateTimeStamp(pki.TsaUrl, pki.TsaHttpPort, "", Convert.ToBase64String(SHA1.HashData(content)), "SHA1", 10, 4));
+        Assert.Equal(1, revoked.SetTimeStamp1(tsa.GetTimeStamp()));
+        Assert.Equal(1, revoked.Verify(3, 2));
+    }
+
+    [Fact]
+    public void TrustedTimeComesBySntp()
+    {
+        foreach (var (server, code) in new[] { (pki.SntpServer, "100059: 127.0.0.1"), ("127.0.0.2", "100061") })
+        {
+            string config = Pki.Config(("SNTP_TIMEOUT", "1000"), ("SNTP_SERVERS", $"<SNTP_SERVER>{server}</SNTP_SERVER>"));
+            string stadistics = null;
+
+            Assert.Equal(1, Signer(pki.SignerCN, config).Create(2, "", ref stadistics));
+            Assert.Contains("<Result>" + code, stadistics);
+        }
+    }
+
+    public void Dispose() => Directory.Delete(dir, true);
+}
