@@ -766,7 +766,7 @@ namespace com.renterix
                     cantBytes = System.Convert.ToInt64(szTemp, 8);
 
                     archOriginal = dataFile2.Substring(0, (int)cantBytes);
-                    pos = dataFile2.IndexOf(archOriginal);
+                    pos = dataFile2.IndexOf(archOriginal, StringComparison.Ordinal);
                     if (pos != -1)
                     {
                         dataFile2 = dataFile2.Remove(pos, archOriginal.Length);

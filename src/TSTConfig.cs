@@ -14,8 +14,8 @@ namespace com.renterix
 	{
 	
 			/// <summary>
-			/// One TSTConfigImp per COM instance, so log settings made through one instance are
-			/// held by that instance's TSTConfigImp.
+			/// One TSTConfigImp per COM instance; the log settings it makes are process-wide, so
+			/// every instance and every job sees them.
 			/// </summary>
 			private com.renterix.security.TSTConfigImp tstConfigImp = new com.renterix.security.TSTConfigImp();
 

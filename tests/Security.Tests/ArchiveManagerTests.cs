@@ -13,6 +13,7 @@ namespace Security.Tests;
 public class ArchiveManagerTests(Pki pki) : IDisposable
 {
     readonly string dir = Directory.CreateTempSubdirectory("archive").FullName;
+    static readonly byte[] Png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 0x0D, 0x49, 0x48, 0x44, 0x52 };
 
     /// <summary>
     /// A signed archive as ArchiveManagerImp reads it: the PKCS#7 block, whose signer carries the
@@ -24,9 +25,9 @@ public class ArchiveManagerTests(Pki pki) : IDisposable
         using (var gzip = new GZipStream(tar, CompressionLevel.Optimal, true))
         using (var writer = new TarWriter(gzip, TarEntryFormat.Gnu))
         {
-            foreach (var (name, text) in new[] { ("a.txt", "first file"), ("sub/b.txt", "second file, longer") })
+            foreach (var (name, bytes) in new[] { ("a.png", Png), ("sub/b.txt", Encoding.ASCII.GetBytes("second file")) })
             {
-                writer.WriteEntry(new GnuTarEntry(TarEntryType.RegularFile, name) { DataStream = new MemoryStream(Encoding.ASCII.GetBytes(text)) });
+                writer.WriteEntry(new GnuTarEntry(TarEntryType.RegularFile, name) { DataStream = new MemoryStream(bytes) });
             }
         }
         byte[] data = tar.ToArray();
@@ -56,8 +57,8 @@ public class ArchiveManagerTests(Pki pki) : IDisposable
         var manager = new ArchiveManagerImp();
 
         Assert.Equal(1, manager.VerifyArchive(archive, output, 0));
-        Assert.Equal("first file", File.ReadAllText(Path.Combine(output, "a.txt")));
-        Assert.Equal("second file, longer", File.ReadAllText(Path.Combine(output, "sub", "b.txt")));
+        Assert.Equal(Png, File.ReadAllBytes(Path.Combine(output, "a.png")));
+        Assert.Equal("second file", File.ReadAllText(Path.Combine(output, "sub", "b.txt")));
         Assert.Equal(1, manager.VerifyArchive(archive, output, 2));
 
         string signers = null;

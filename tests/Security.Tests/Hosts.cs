@@ -8,7 +8,8 @@ namespace Security.Tests;
 
 /// <summary>
 /// The hosts the jobs talk to, started on 127.0.0.1 when a test first needs them and stopped at
-/// the end: the TSA stand-in (stubs/TsaServer, over openssl ts) and openssl itself.
+/// the end: the TSA stand-in (stubs/TsaServer, over openssl ts), openssl's OCSP responder, chronyd
+/// and tinyproxy.
 /// </summary>
 public sealed partial class Pki
 {
@@ -153,8 +154,17 @@ public sealed partial class Pki
                 string config = PemPath("chrony.conf");
                 File.WriteAllText(config, $"local stratum 10\nallow 127.0.0.1\nbindaddress 127.0.0.1\nport 123\ncmdport 0\npidfile {PemPath("chronyd.pid")}\n");
                 Start("chronyd", "-x", "-d", "-u", "root", "-f", config);
-                Thread.Sleep(500);
-                sntp = true;
+                using var client = new UdpClient("127.0.0.1", 123);
+                client.Client.ReceiveTimeout = 200;
+                byte[] request = new byte[48];
+                request[0] = 0x1B;
+                for (int i = 0; !sntp && i < 50; i++)
+                {
+                    client.Send(request);
+                    try { IPEndPoint from = null; sntp = client.Receive(ref from).Length == 48; }
+                    catch (SocketException) { Thread.Sleep(100); }
+                }
+                Assert.True(sntp, "chronyd does not answer");
             }
             return "127.0.0.1";
         }
