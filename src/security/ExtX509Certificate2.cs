@@ -86,7 +86,7 @@ namespace com.renterix.security
             return HasQcStatement(certificado, OidQcCompliance) ? 1 : 0;
         }
 
-        internal static bool HasQcStatement(X509Certificate2 cert, string statement)
+        private static bool HasQcStatement(X509Certificate2 cert, string statement)
         {
             X509Extension qc = cert.Extensions[OidQcStatements];
             if (qc == null)

@@ -33,7 +33,9 @@ namespace com.renterix.security
                     case "PROXY_PORT": organizacion.PROXY_PORT = valor; break;
                     case "PROXY_USER": organizacion.PROXY_USER = valor; break;
                     case "PROXY_PASSWORD": organizacion.PROXY_PASSWORD = valor; break;
-                    case "SNTP_TIMEOUT": organizacion.SNTP_TIMEOUT = Convert.ToInt32(valor); break;
+                    case "SNTP_TIMEOUT":
+                        if (valor.Length > 0) organizacion.SNTP_TIMEOUT = Convert.ToInt32(valor);
+                        break;
                     case "SNTP_SERVERS":
                         foreach (XmlNode servidor in nodo.SelectNodes("SNTP_SERVER"))
                         {

@@ -8,13 +8,11 @@ namespace com.renterix.security
     /// </summary>
     public class PKCS7
     {
-        protected SignedCms signedCms;
-
         public List<PKCS7SignerInfo> SignerInfos = new List<PKCS7SignerInfo>();
 
         public PKCS7(byte[] der)
         {
-            signedCms = new SignedCms();
+            SignedCms signedCms = new SignedCms();
             signedCms.Decode(der);
             foreach (SignerInfo signer in signedCms.SignerInfos)
             {

@@ -53,7 +53,8 @@ public class SignerTests(Pki pki) : IDisposable
         var signer = new SignerImp();
         Assert.Equal(-1, signer.SetSigner("no such signer", "SHA1"));
         Assert.Equal(-2, signer.SetSigner(pki.SignerCN, "SHA256"));
-        Assert.Equal(1, signer.SetSigner(pki.SignerCN, "SHA1"));
+        Assert.Equal(-1, signer.SetSigner1(pki.Signer.Issuer, "00", "SHA1"));
+        Assert.Equal(1, signer.SetSigner1(pki.Signer.Issuer, pki.Signer.SerialNumber, "SHA1"));
         Assert.Equal(-2, signer.Create(4));
         Assert.Null(signer.GetPKCS7());
     }
