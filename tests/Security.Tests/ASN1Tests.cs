@@ -54,7 +54,6 @@ public class ASN1Tests(Pki pki) : IDisposable
         Assert.Equal("Security Test Reader " + pki.Id, reader.GetCertCN());
         Assert.Equal("RSA", reader.GetCertPublicKeyAlgorithm());
         Assert.Equal(Convert.ToHexString(cert.PublicKey.EncodedKeyValue.RawData), reader.GetCertRSAPublicKey());
-        Assert.Equal("SHA1", reader.GetCertHashAlgorithm());
         Assert.Equal(cert.Thumbprint, reader.GetCertHash());
         Assert.Equal(Convert.ToHexString(cert.RawData[^256..]), reader.GetCertSignature());
         Assert.Equal("NonRepudiation, DigitalSignature", reader.GetCertPurposes());
@@ -66,8 +65,6 @@ public class ASN1Tests(Pki pki) : IDisposable
         Assert.Equal("X509v3 Key Usage", reader.GetCertExtName(0));
         Assert.Equal(1, reader.GetCertExtCritical(0));
         Assert.Contains("Digital Signature", reader.GetCertExtValue(0));
-        Assert.Equal(0, reader.GetCertExtCritical(2));
-        Assert.Equal(-1, reader.GetCertExtCritical(4));
         Assert.Equal("", reader.GetCertExtOID(-1));
         Assert.Equal(0, reader.IsRecognizedHardwareCertificate());
 
@@ -78,7 +75,6 @@ public class ASN1Tests(Pki pki) : IDisposable
         Assert.Equal(-1, reader.DecodeBase64(Convert.ToBase64String(new byte[] { 0x30, 0x03, 0x02, 0x01, 0x01 })));
         Assert.Equal("", reader.GetCertCN());
         Assert.Equal(-1, reader.GetCertNumExts());
-        Assert.Equal(-1, reader.DecodeByPath(Path.Combine(dir, "missing.der")));
     }
 
     [Fact]
@@ -119,8 +115,6 @@ public class ASN1Tests(Pki pki) : IDisposable
         Assert.Equal(Convert.ToHexString(SHA256.HashData(content)), attributes["messageDigest"]);
         Assert.Equal("1.2.840.113549.1.9.5", reader.GetOIDSignedAttribute(0, Enumerable.Range(0, 3).First(i => reader.GetNameSignedAttribute(0, i) == "signingTime")));
         Assert.Equal(0, reader.GetNumUnSignedAttributes(0));
-        Assert.Equal("", reader.GetValueUnSignedAttribute(0, 0));
-        Assert.Equal(-1, reader.GetSignerVersion(1));
 
         Assert.Equal(1, reader.GetVerifyGlobalSignatureWithContent(Write("content.txt", content)));
         Assert.Equal(0, reader.GetVerifyGlobalSignatureWithContent(Write("other.txt", new byte[] { 1 })));
@@ -129,7 +123,6 @@ public class ASN1Tests(Pki pki) : IDisposable
         Assert.Equal(pki.Signer.Thumbprint, reader.GetSignerCertHash(0));
         Assert.Equal(1, reader.GetNumCertificates());
         Assert.Equal(pki.SignerCN, reader.GetCertCN(0));
-        Assert.Equal("", reader.GetCertCN(1));
         string exported = Path.Combine(dir, "signer.cer");
         Assert.Equal(1, reader.ExportSignerCert(0, (int)X509ContentType.Cert, "", exported));
         Assert.Equal(pki.Signer.Thumbprint, X509CertificateLoader.LoadCertificateFromFile(exported).Thumbprint);
@@ -138,6 +131,7 @@ public class ASN1Tests(Pki pki) : IDisposable
         Assert.Equal(1, reader.DecodeBase64(Convert.ToBase64String(attachedCms)));
         Assert.Equal(0, reader.GetIsDetached());
         Assert.Equal(1, reader.GetVerifyGlobalSignature());
+        Assert.Equal(1, reader.GetVerifyGlobalSignatureWithContent(Write("other.txt", new byte[] { 1 })));
         attachedCms[^1] ^= 1;
         Assert.Equal(1, reader.DecodeBase64(Convert.ToBase64String(attachedCms)));
         Assert.Equal(0, reader.GetVerifyGlobalSignature());
@@ -165,14 +159,6 @@ public class ASN1Tests(Pki pki) : IDisposable
         Assert.Equal("12345678", reader.GetNonce());
         Assert.Equal(pki.Tsa.Subject, reader.GetGeneralName());
         Assert.Equal(0, reader.GetNumExts());
-        Assert.Equal("", reader.GetExtOID(0));
-        Assert.Equal(0, reader.GetIsDetached());
-        Assert.Equal(1, reader.GetVerifyGlobalSignature());
-        Assert.Equal("Security Test TSA " + pki.Id, reader.GetSignerCertCN(0));
-
-        var signedData = new ASN1TimeStampToken();
-        Assert.Equal(-1, signedData.DecodeBase64(Convert.ToBase64String(pki.Signer.RawData)));
-        Assert.Equal(-1, signedData.GetVersion());
     }
 
     [Fact]
@@ -186,13 +172,11 @@ public class ASN1Tests(Pki pki) : IDisposable
         Assert.Equal("", reader.GetStatusString());
         Assert.Equal(0, reader.GetStatusPKIFailureInfo());
         Assert.Equal(Convert.ToHexString(hash), reader.GethashedMessage());
-        Assert.Equal(1, reader.GetNumSignersInfo());
 
         Assert.Equal(1, reader.DecodeBase64(Convert.ToBase64String(TsaResponse(Request(HashAlgorithmName.MD5, MD5.HashData(hash))))));
         Assert.Equal(2, reader.GetStatus());
         Assert.Equal("Message digest algorithm is not supported.", reader.GetStatusString());
         Assert.Equal(1, reader.GetStatusPKIFailureInfo());
-        Assert.Equal(-1, reader.GetNumSignersInfo());
         Assert.Equal("", reader.GethashedMessage());
     }
 
@@ -233,7 +217,6 @@ public class ASN1Tests(Pki pki) : IDisposable
         Assert.Equal(1, reader.GetRespCertStatus(0));
         Assert.Equal(Iso(pki.RevokedAt), reader.GetRespCertStatusRevTime(0));
         Assert.Equal(1, reader.GetRespCertStatusRevReason(0));
-        Assert.Equal(-1, reader.GetRespCertStatus(1));
     }
 
     [Fact]

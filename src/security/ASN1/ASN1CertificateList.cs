@@ -17,32 +17,135 @@ namespace com.renterix.security
 
         private X509Certificate2 Cert(int index)
         {
-            return ASN1Fields.At(certificados, index);
+            if (certificados == null || index < 0 || index >= certificados.Count)
+            {
+                return null;
+            }
+            return certificados[index];
         }
 
-        public int GetNumCertificates() { return certificados == null ? -1 : certificados.Count; }
-        public string GetCertVersion(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.Version); }
-        public string GetCertSerialNumber(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.SerialNumber); }
-        public string GetCertSignatureAlgorithm(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.SignatureAlgorithm); }
-        public string GetCertIssuer(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.Issuer); }
-        public string GetCertNotBefore(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.NotBefore); }
-        public string GetCertNotAfter(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.NotAfter); }
-        public string GetCertCN(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.CN); }
-        public string GetCertPublicKeyAlgorithm(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.PublicKeyAlgorithm); }
-        public string GetCertRSAPublicKey(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.RSAPublicKey); }
-        public string GetCertHashAlgorithm(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.HashAlgorithm); }
-        public string GetCertHash(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.Hash); }
-        public string GetCertSignature(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.Signature); }
-        public string GetCertPurposes(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.Purposes); }
-        public string GetCertRoute(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.Route); }
-        public string GetCertCRLDistritution(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.CRLDistritution); }
-        public string GetCertBases(int index) { return ASN1Fields.Get(Cert(index), ASN1Fields.Bases); }
-        public int GetCertNumExts(int index) { return ASN1Fields.NumExts(Cert(index)); }
-        public string GetCertExtOID(int index, int index2) { return ASN1Fields.ExtOID(ASN1Fields.Extensions(Cert(index)), index2); }
-        public string GetCertExtName(int index, int index2) { return ASN1Fields.ExtName(ASN1Fields.Extensions(Cert(index)), index2); }
-        public int GetCertExtCritical(int index, int index2) { return ASN1Fields.ExtCritical(ASN1Fields.Extensions(Cert(index)), index2); }
-        public string GetCertExtValue(int index, int index2) { return ASN1Fields.ExtValue(ASN1Fields.Extensions(Cert(index)), index2); }
-        public int Export(int index, int contentType, string password, string path) { return ASN1Fields.Export(Cert(index), contentType, password, path); }
-        public int IsRecognizedHardwareCertificate(int index) { return ASN1Fields.IsRecognizedHardwareCertificate(Cert(index)); }
+        public int GetNumCertificates()
+        {
+            if (certificados == null)
+            {
+                return -1;
+            }
+            return certificados.Count;
+        }
+
+        public string GetCertVersion(int index)
+        {
+            return ASN1Fields.Version(Cert(index));
+        }
+
+        public string GetCertSerialNumber(int index)
+        {
+            return ASN1Fields.SerialNumber(Cert(index));
+        }
+
+        public string GetCertSignatureAlgorithm(int index)
+        {
+            return ASN1Fields.SignatureAlgorithm(Cert(index));
+        }
+
+        public string GetCertIssuer(int index)
+        {
+            return ASN1Fields.Issuer(Cert(index));
+        }
+
+        public string GetCertNotBefore(int index)
+        {
+            return ASN1Fields.NotBefore(Cert(index));
+        }
+
+        public string GetCertNotAfter(int index)
+        {
+            return ASN1Fields.NotAfter(Cert(index));
+        }
+
+        public string GetCertCN(int index)
+        {
+            return ASN1Fields.CN(Cert(index));
+        }
+
+        public string GetCertPublicKeyAlgorithm(int index)
+        {
+            return ASN1Fields.PublicKeyAlgorithm(Cert(index));
+        }
+
+        public string GetCertRSAPublicKey(int index)
+        {
+            return ASN1Fields.RSAPublicKey(Cert(index));
+        }
+
+        public string GetCertHashAlgorithm(int index)
+        {
+            return ASN1Fields.HashAlgorithm(Cert(index));
+        }
+
+        public string GetCertHash(int index)
+        {
+            return ASN1Fields.Hash(Cert(index));
+        }
+
+        public string GetCertSignature(int index)
+        {
+            return ASN1Fields.Signature(Cert(index));
+        }
+
+        public string GetCertPurposes(int index)
+        {
+            return ASN1Fields.Purposes(Cert(index));
+        }
+
+        public string GetCertRoute(int index)
+        {
+            return ASN1Fields.Route(Cert(index));
+        }
+
+        public string GetCertCRLDistritution(int index)
+        {
+            return ASN1Fields.CRLDistritution(Cert(index));
+        }
+
+        public string GetCertBases(int index)
+        {
+            return ASN1Fields.Bases(Cert(index));
+        }
+
+        public int GetCertNumExts(int index)
+        {
+            return ASN1Fields.NumExts(Cert(index));
+        }
+
+        public string GetCertExtOID(int index, int index2)
+        {
+            return ASN1Fields.ExtOID(ASN1Fields.Extensions(Cert(index)), index2);
+        }
+
+        public string GetCertExtName(int index, int index2)
+        {
+            return ASN1Fields.ExtName(ASN1Fields.Extensions(Cert(index)), index2);
+        }
+
+        public int GetCertExtCritical(int index, int index2)
+        {
+            return ASN1Fields.ExtCritical(ASN1Fields.Extensions(Cert(index)), index2);
+        }
+
+        public string GetCertExtValue(int index, int index2)
+        {
+            return ASN1Fields.ExtValue(ASN1Fields.Extensions(Cert(index)), index2);
+        }
+
+        public int Export(int index, int contentType, string password, string path)
+        {
+            return ASN1Fields.Export(Cert(index), contentType, password, path);
+        }
+
+        public int IsRecognizedHardwareCertificate(int index)
+        {
+            return ASN1Fields.IsRecognizedHardwareCertificate(Cert(index));
+        }
     }
 }

@@ -40,7 +40,11 @@ namespace com.renterix.security
 
         internal static string Hex(byte[] data)
         {
-            return data == null ? string.Empty : Convert.ToHexString(data);
+            if (data == null)
+            {
+                return string.Empty;
+            }
+            return Convert.ToHexString(data);
         }
 
         internal static string Time(DateTime time)
@@ -50,12 +54,12 @@ namespace com.renterix.security
 
         internal static string Name(string oid)
         {
-            return new Oid(oid).FriendlyName ?? string.Empty;
-        }
-
-        internal static T At<T>(IList<T> list, int index) where T : class
-        {
-            return list != null && index >= 0 && index < list.Count ? list[index] : null;
+            string name = new Oid(oid).FriendlyName;
+            if (name == null)
+            {
+                return string.Empty;
+            }
+            return name;
         }
 
         internal static List<X509Extension> Extensions(X509ExtensionCollection extensions)
@@ -79,56 +83,186 @@ namespace com.renterix.security
             {
                 AsnReader extension = extensions.ReadSequence();
                 string oid = extension.ReadObjectIdentifier();
-                bool critical = extension.PeekTag().HasSameClassAndValue(Asn1Tag.Boolean) && extension.ReadBoolean();
+                bool critical = false;
+                if (extension.PeekTag().HasSameClassAndValue(Asn1Tag.Boolean))
+                {
+                    critical = extension.ReadBoolean();
+                }
                 lista.Add(new X509Extension(oid, extension.ReadOctetString(), critical));
             }
             return lista;
         }
 
+        /// <summary>
+        /// The extension at the index, null before a decode or past the list.
+        /// </summary>
+        internal static X509Extension Extension(List<X509Extension> extensions, int index)
+        {
+            if (extensions == null || index < 0 || index >= extensions.Count)
+            {
+                return null;
+            }
+            return extensions[index];
+        }
+
         internal static string ExtOID(List<X509Extension> extensions, int index)
         {
-            X509Extension extension = At(extensions, index);
-            return extension == null ? string.Empty : extension.Oid.Value;
+            X509Extension extension = Extension(extensions, index);
+            if (extension == null)
+            {
+                return string.Empty;
+            }
+            return extension.Oid.Value;
         }
 
         internal static string ExtName(List<X509Extension> extensions, int index)
         {
-            X509Extension extension = At(extensions, index);
-            return extension == null ? string.Empty : Name(extension.Oid.Value);
+            X509Extension extension = Extension(extensions, index);
+            if (extension == null)
+            {
+                return string.Empty;
+            }
+            return Name(extension.Oid.Value);
         }
 
         internal static int ExtCritical(List<X509Extension> extensions, int index)
         {
-            X509Extension extension = At(extensions, index);
-            return extension == null ? -1 : (extension.Critical ? 1 : 0);
+            X509Extension extension = Extension(extensions, index);
+            if (extension == null)
+            {
+                return -1;
+            }
+            if (extension.Critical)
+            {
+                return 1;
+            }
+            return 0;
         }
 
         internal static string ExtValue(List<X509Extension> extensions, int index)
         {
-            X509Extension extension = At(extensions, index);
-            return extension == null ? string.Empty : extension.Format(false);
+            X509Extension extension = Extension(extensions, index);
+            if (extension == null)
+            {
+                return string.Empty;
+            }
+            return extension.Format(false);
         }
 
-        internal static string Get(X509Certificate2 cert, Func<X509Certificate2, string> getter)
+        internal static string Version(X509Certificate2 cert)
         {
-            return cert == null ? string.Empty : getter(cert);
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return cert.Version.ToString();
         }
 
-        internal static string Version(X509Certificate2 cert) { return cert.Version.ToString(); }
-        internal static string SerialNumber(X509Certificate2 cert) { return cert.SerialNumber; }
-        internal static string SignatureAlgorithm(X509Certificate2 cert) { return Name(cert.SignatureAlgorithm.Value); }
-        internal static string Issuer(X509Certificate2 cert) { return cert.Issuer; }
-        internal static string NotBefore(X509Certificate2 cert) { return Time(cert.NotBefore); }
-        internal static string NotAfter(X509Certificate2 cert) { return Time(cert.NotAfter); }
-        internal static string CN(X509Certificate2 cert) { return cert.GetNameInfo(X509NameType.SimpleName, false); }
-        internal static string PublicKeyAlgorithm(X509Certificate2 cert) { return Name(cert.PublicKey.Oid.Value); }
-        internal static string RSAPublicKey(X509Certificate2 cert) { return Hex(cert.PublicKey.EncodedKeyValue.RawData); }
-        internal static string HashAlgorithm(X509Certificate2 cert) { return "SHA1"; }
-        internal static string Hash(X509Certificate2 cert) { return cert.Thumbprint; }
-        internal static string Purposes(X509Certificate2 cert) { return ExtX509Certificate2.GetPurposes(cert); }
+        internal static string SerialNumber(X509Certificate2 cert)
+        {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return cert.SerialNumber;
+        }
+
+        internal static string SignatureAlgorithm(X509Certificate2 cert)
+        {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return Name(cert.SignatureAlgorithm.Value);
+        }
+
+        internal static string Issuer(X509Certificate2 cert)
+        {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return cert.Issuer;
+        }
+
+        internal static string NotBefore(X509Certificate2 cert)
+        {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return Time(cert.NotBefore);
+        }
+
+        internal static string NotAfter(X509Certificate2 cert)
+        {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return Time(cert.NotAfter);
+        }
+
+        internal static string CN(X509Certificate2 cert)
+        {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return cert.GetNameInfo(X509NameType.SimpleName, false);
+        }
+
+        internal static string PublicKeyAlgorithm(X509Certificate2 cert)
+        {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return Name(cert.PublicKey.Oid.Value);
+        }
+
+        internal static string RSAPublicKey(X509Certificate2 cert)
+        {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return Hex(cert.PublicKey.EncodedKeyValue.RawData);
+        }
+
+        internal static string HashAlgorithm(X509Certificate2 cert)
+        {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return "SHA1";
+        }
+
+        internal static string Hash(X509Certificate2 cert)
+        {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return cert.Thumbprint;
+        }
+
+        internal static string Purposes(X509Certificate2 cert)
+        {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
+            return ExtX509Certificate2.GetPurposes(cert);
+        }
 
         internal static string Signature(X509Certificate2 cert)
         {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
             AsnReader certificate = new AsnReader(cert.RawData, AsnEncodingRules.DER).ReadSequence();
             certificate.ReadEncodedValue();
             certificate.ReadEncodedValue();
@@ -141,6 +275,10 @@ namespace com.renterix.security
         /// </summary>
         internal static string Route(X509Certificate2 cert)
         {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
             using (X509Chain chain = new X509Chain())
             {
                 chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
@@ -159,6 +297,10 @@ namespace com.renterix.security
         /// </summary>
         internal static string CRLDistritution(X509Certificate2 cert)
         {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
             X509Extension extension = cert.Extensions["2.5.29.31"];
             if (extension == null)
             {
@@ -198,23 +340,43 @@ namespace com.renterix.security
         /// </summary>
         internal static string Bases(X509Certificate2 cert)
         {
+            if (cert == null)
+            {
+                return string.Empty;
+            }
             X509BasicConstraintsExtension bases = cert.Extensions["2.5.29.19"] as X509BasicConstraintsExtension;
             if (bases == null)
             {
                 return string.Empty;
             }
-            return "CA=" + (bases.CertificateAuthority ? 1 : 0)
-                + (bases.HasPathLengthConstraint ? ", PathLength=" + bases.PathLengthConstraint : string.Empty);
+            string texto = "CA=0";
+            if (bases.CertificateAuthority)
+            {
+                texto = "CA=1";
+            }
+            if (bases.HasPathLengthConstraint)
+            {
+                texto = texto + ", PathLength=" + bases.PathLengthConstraint;
+            }
+            return texto;
         }
 
         internal static int NumExts(X509Certificate2 cert)
         {
-            return cert == null ? -1 : cert.Extensions.Count;
+            if (cert == null)
+            {
+                return -1;
+            }
+            return cert.Extensions.Count;
         }
 
         internal static List<X509Extension> Extensions(X509Certificate2 cert)
         {
-            return cert == null ? null : Extensions(cert.Extensions);
+            if (cert == null)
+            {
+                return null;
+            }
+            return Extensions(cert.Extensions);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Formats.Asn1;
 using System.Security.Cryptography.X509Certificates;
@@ -20,14 +19,24 @@ namespace com.renterix.security
         /// </summary>
         private class Respuesta
         {
-            public string HashAlgorithm, IssuerNameHash, SerialNumber, RevTime = string.Empty, ThisUpdate, NextUpdate = string.Empty;
-            public int Status, RevReason = -1;
+            public string HashAlgorithm;
+            public string IssuerNameHash;
+            public string SerialNumber;
+            public int Status;
+            public string RevTime = string.Empty;
+            public int RevReason = -1;
+            public string ThisUpdate;
+            public string NextUpdate = string.Empty;
         }
 
         private int status = -1;
         private int version = -1;
-        private string responseType, producedAt, signatureAlgorithm, signature;
-        private List<X509Extension> responderID, extensiones;
+        private string responseType;
+        private string producedAt;
+        private string signatureAlgorithm;
+        private string signature;
+        private List<X509Extension> responderID;
+        private List<X509Extension> extensiones;
         private List<Respuesta> respuestas;
 
         protected override void Decode(byte[] der)
@@ -50,7 +59,11 @@ namespace com.renterix.security
         {
             AsnReader basic = new AsnReader(der, AsnEncodingRules.BER).ReadSequence();
             AsnReader data = basic.ReadSequence();
-            version = data.PeekTag().HasSameClassAndValue(Context0) ? (int)data.ReadSequence(Context0).ReadInteger() + 1 : 1;
+            version = 1;
+            if (data.PeekTag().HasSameClassAndValue(Context0))
+            {
+                version = (int)data.ReadSequence(Context0).ReadInteger() + 1;
+            }
             responderID = new List<X509Extension>();
             if (data.PeekTag().HasSameClassAndValue(Context1))
             {
@@ -72,7 +85,11 @@ namespace com.renterix.security
             {
                 respuestas.Add(ReadSingleResponse(responses.ReadSequence()));
             }
-            extensiones = data.HasData ? ASN1Fields.Extensions(data.ReadSequence(Context1)) : new List<X509Extension>();
+            extensiones = new List<X509Extension>();
+            if (data.HasData)
+            {
+                extensiones = ASN1Fields.Extensions(data.ReadSequence(Context1));
+            }
 
             signatureAlgorithm = basic.ReadSequence().ReadObjectIdentifier();
             int unused;
@@ -122,53 +139,246 @@ namespace com.renterix.security
         protected override void Reset()
         {
             base.Reset();
-            status = version = -1;
-            responseType = producedAt = signatureAlgorithm = signature = null;
-            responderID = extensiones = null;
+            status = -1;
+            version = -1;
+            responseType = null;
+            producedAt = null;
+            signatureAlgorithm = null;
+            signature = null;
+            responderID = null;
+            extensiones = null;
             respuestas = null;
         }
 
-        private string Resp(int index, Func<Respuesta, string> getter)
+        /// <summary>
+        /// The single response at the index, null before a decode or past the list.
+        /// </summary>
+        private Respuesta Resp(int index)
         {
-            Respuesta respuesta = ASN1Fields.At(respuestas, index);
-            return respuesta == null ? string.Empty : getter(respuesta);
+            if (respuestas == null || index < 0 || index >= respuestas.Count)
+            {
+                return null;
+            }
+            return respuestas[index];
         }
 
-        public int GetStatus() { return status; }
-        public string GetOIDIdentifier() { return responseType ?? string.Empty; }
-        public string GetOIDNameIdentifier() { return responseType == null ? string.Empty : ASN1Fields.Name(responseType); }
-        public int GetVersion() { return version; }
-        public int GetNumExtsResponderID() { return responderID == null ? -1 : responderID.Count; }
-        public string GetExtOIDResponderID(int index) { return ASN1Fields.ExtOID(responderID, index); }
-        public string GetExtNameResponderID(int index) { return ASN1Fields.ExtName(responderID, index); }
-        public int GetExtCriticalResponderID(int index) { return ASN1Fields.ExtCritical(responderID, index); }
+        public int GetStatus()
+        {
+            return status;
+        }
+
+        public string GetOIDIdentifier()
+        {
+            if (responseType == null)
+            {
+                return string.Empty;
+            }
+            return responseType;
+        }
+
+        public string GetOIDNameIdentifier()
+        {
+            if (responseType == null)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Name(responseType);
+        }
+
+        public int GetVersion()
+        {
+            return version;
+        }
+
+        public int GetNumExtsResponderID()
+        {
+            if (responderID == null)
+            {
+                return -1;
+            }
+            return responderID.Count;
+        }
+
+        public string GetExtOIDResponderID(int index)
+        {
+            return ASN1Fields.ExtOID(responderID, index);
+        }
+
+        public string GetExtNameResponderID(int index)
+        {
+            return ASN1Fields.ExtName(responderID, index);
+        }
+
+        public int GetExtCriticalResponderID(int index)
+        {
+            return ASN1Fields.ExtCritical(responderID, index);
+        }
 
         /// <summary>
         /// The value of a name attribute; a responder key hash as hex.
         /// </summary>
         public string GetExtValueResponderID(int index)
         {
-            X509Extension entry = ASN1Fields.At(responderID, index);
-            return entry == null ? string.Empty : Encoding.UTF8.GetString(entry.RawData);
+            X509Extension entry = ASN1Fields.Extension(responderID, index);
+            if (entry == null)
+            {
+                return string.Empty;
+            }
+            return Encoding.UTF8.GetString(entry.RawData);
         }
 
-        public string GetProducedAt() { return producedAt ?? string.Empty; }
-        public int GetNumResponses() { return respuestas == null ? -1 : respuestas.Count; }
-        public string GetRespCertIDHashAlgorithm(int index) { return Resp(index, r => r.HashAlgorithm); }
-        public string GetRespCertIDIssuerNameHash(int index) { return Resp(index, r => r.IssuerNameHash); }
-        public string GetRespCertIDSerialNumber(int index) { return Resp(index, r => r.SerialNumber); }
-        public int GetRespCertStatus(int index) { Respuesta r = ASN1Fields.At(respuestas, index); return r == null ? -1 : r.Status; }
-        public string GetRespCertStatusRevTime(int index) { return Resp(index, r => r.RevTime); }
-        public int GetRespCertStatusRevReason(int index) { Respuesta r = ASN1Fields.At(respuestas, index); return r == null ? -1 : r.RevReason; }
-        public string GetRespCertThisUpdate(int index) { return Resp(index, r => r.ThisUpdate); }
-        public string GetRespCertNextUpdate(int index) { return Resp(index, r => r.NextUpdate); }
-        public int GetNumExts() { return extensiones == null ? -1 : extensiones.Count; }
-        public string GetExtOID(int index) { return ASN1Fields.ExtOID(extensiones, index); }
-        public string GetExtName(int index) { return ASN1Fields.ExtName(extensiones, index); }
-        public int GetExtCritical(int index) { return ASN1Fields.ExtCritical(extensiones, index); }
-        public string GetExtValue(int index) { return ASN1Fields.ExtValue(extensiones, index); }
-        public string GetSignRespHashOID() { return signatureAlgorithm ?? string.Empty; }
-        public string GetSignRespHashName() { return signatureAlgorithm == null ? string.Empty : ASN1Fields.Name(signatureAlgorithm); }
-        public string GetSignatureResponse() { return signature ?? string.Empty; }
+        public string GetProducedAt()
+        {
+            if (producedAt == null)
+            {
+                return string.Empty;
+            }
+            return producedAt;
+        }
+
+        public int GetNumResponses()
+        {
+            if (respuestas == null)
+            {
+                return -1;
+            }
+            return respuestas.Count;
+        }
+
+        public string GetRespCertIDHashAlgorithm(int index)
+        {
+            Respuesta respuesta = Resp(index);
+            if (respuesta == null)
+            {
+                return string.Empty;
+            }
+            return respuesta.HashAlgorithm;
+        }
+
+        public string GetRespCertIDIssuerNameHash(int index)
+        {
+            Respuesta respuesta = Resp(index);
+            if (respuesta == null)
+            {
+                return string.Empty;
+            }
+            return respuesta.IssuerNameHash;
+        }
+
+        public string GetRespCertIDSerialNumber(int index)
+        {
+            Respuesta respuesta = Resp(index);
+            if (respuesta == null)
+            {
+                return string.Empty;
+            }
+            return respuesta.SerialNumber;
+        }
+
+        public int GetRespCertStatus(int index)
+        {
+            Respuesta respuesta = Resp(index);
+            if (respuesta == null)
+            {
+                return -1;
+            }
+            return respuesta.Status;
+        }
+
+        public string GetRespCertStatusRevTime(int index)
+        {
+            Respuesta respuesta = Resp(index);
+            if (respuesta == null)
+            {
+                return string.Empty;
+            }
+            return respuesta.RevTime;
+        }
+
+        public int GetRespCertStatusRevReason(int index)
+        {
+            Respuesta respuesta = Resp(index);
+            if (respuesta == null)
+            {
+                return -1;
+            }
+            return respuesta.RevReason;
+        }
+
+        public string GetRespCertThisUpdate(int index)
+        {
+            Respuesta respuesta = Resp(index);
+            if (respuesta == null)
+            {
+                return string.Empty;
+            }
+            return respuesta.ThisUpdate;
+        }
+
+        public string GetRespCertNextUpdate(int index)
+        {
+            Respuesta respuesta = Resp(index);
+            if (respuesta == null)
+            {
+                return string.Empty;
+            }
+            return respuesta.NextUpdate;
+        }
+
+        public int GetNumExts()
+        {
+            if (extensiones == null)
+            {
+                return -1;
+            }
+            return extensiones.Count;
+        }
+
+        public string GetExtOID(int index)
+        {
+            return ASN1Fields.ExtOID(extensiones, index);
+        }
+
+        public string GetExtName(int index)
+        {
+            return ASN1Fields.ExtName(extensiones, index);
+        }
+
+        public int GetExtCritical(int index)
+        {
+            return ASN1Fields.ExtCritical(extensiones, index);
+        }
+
+        public string GetExtValue(int index)
+        {
+            return ASN1Fields.ExtValue(extensiones, index);
+        }
+
+        public string GetSignRespHashOID()
+        {
+            if (signatureAlgorithm == null)
+            {
+                return string.Empty;
+            }
+            return signatureAlgorithm;
+        }
+
+        public string GetSignRespHashName()
+        {
+            if (signatureAlgorithm == null)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Name(signatureAlgorithm);
+        }
+
+        public string GetSignatureResponse()
+        {
+            if (signature == null)
+            {
+                return string.Empty;
+            }
+            return signature;
+        }
     }
 }

@@ -56,42 +56,73 @@ namespace com.renterix.security
             signers = null;
         }
 
+        /// <summary>
+        /// The signer at the index, null before a decode or past the list.
+        /// </summary>
         private SignerInfo Signer(int index)
         {
-            return ASN1Fields.At(signers, index);
+            if (signers == null || index < 0 || index >= signers.Count)
+            {
+                return null;
+            }
+            return signers[index];
         }
 
         private X509Certificate2 SignerCert(int index)
         {
             SignerInfo signer = Signer(index);
-            return signer == null ? null : signer.Certificate;
+            if (signer == null)
+            {
+                return null;
+            }
+            return signer.Certificate;
         }
 
         private static CryptographicAttributeObject Attribute(CryptographicAttributeObjectCollection attributes, int index)
         {
-            return index >= 0 && index < attributes.Count ? attributes[index] : null;
+            if (index < 0 || index >= attributes.Count)
+            {
+                return null;
+            }
+            return attributes[index];
         }
 
         private CryptographicAttributeObject SignedAttribute(int index, int index2)
         {
             SignerInfo signer = Signer(index);
-            return signer == null ? null : Attribute(signer.SignedAttributes, index2);
+            if (signer == null)
+            {
+                return null;
+            }
+            return Attribute(signer.SignedAttributes, index2);
         }
 
         private CryptographicAttributeObject UnsignedAttribute(int index, int index2)
         {
             SignerInfo signer = Signer(index);
-            return signer == null ? null : Attribute(signer.UnsignedAttributes, index2);
+            if (signer == null)
+            {
+                return null;
+            }
+            return Attribute(signer.UnsignedAttributes, index2);
         }
 
         private static string OID(CryptographicAttributeObject attribute)
         {
-            return attribute == null ? string.Empty : attribute.Oid.Value;
+            if (attribute == null)
+            {
+                return string.Empty;
+            }
+            return attribute.Oid.Value;
         }
 
         private static string Name(CryptographicAttributeObject attribute)
         {
-            return attribute == null ? string.Empty : ASN1Fields.Name(attribute.Oid.Value);
+            if (attribute == null)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Name(attribute.Oid.Value);
         }
 
         /// <summary>
@@ -107,36 +138,184 @@ namespace com.renterix.security
             foreach (AsnEncodedData value in attribute.Values)
             {
                 if (value is Pkcs9SigningTime)
+                {
                     values.Add(ASN1Fields.Time(((Pkcs9SigningTime)value).SigningTime));
+                }
                 else if (value is Pkcs9ContentType)
+                {
                     values.Add(((Pkcs9ContentType)value).ContentType.Value);
+                }
                 else if (value is Pkcs9MessageDigest)
+                {
                     values.Add(ASN1Fields.Hex(((Pkcs9MessageDigest)value).MessageDigest));
+                }
                 else
+                {
                     values.Add(ASN1Fields.Hex(value.RawData));
+                }
             }
             return string.Join("; ", values);
         }
 
-        public int GetIsDetached() { return signedCms == null ? -1 : (detached ? 1 : 0); }
-        public string GetOIDContentType() { return signedCms == null ? string.Empty : signedCms.ContentInfo.ContentType.Value; }
-        public string GetNameContentType() { return signedCms == null ? string.Empty : ASN1Fields.Name(signedCms.ContentInfo.ContentType.Value); }
-        public int GetNumSignersInfo() { return signers == null ? -1 : signers.Count; }
-        public int GetSignerVersion(int index) { SignerInfo s = Signer(index); return s == null ? -1 : s.Version; }
-        public string GetOIDDigestAlgorithm(int index) { SignerInfo s = Signer(index); return s == null ? string.Empty : s.DigestAlgorithm.Value; }
-        public string GetNameDigestAlgorithm(int index) { SignerInfo s = Signer(index); return s == null ? string.Empty : ASN1Fields.Name(s.DigestAlgorithm.Value); }
-        public string GetOIDDigestEncryptionAlgorithm(int index) { SignerInfo s = Signer(index); return s == null ? string.Empty : s.SignatureAlgorithm.Value; }
-        public string GetNameDigestEncryptionAlgorithm(int index) { SignerInfo s = Signer(index); return s == null ? string.Empty : ASN1Fields.Name(s.SignatureAlgorithm.Value); }
-        public string GetEncryptedDigest(int index) { SignerInfo s = Signer(index); return s == null ? string.Empty : ASN1Fields.Hex(s.GetSignature()); }
-        public int GetSubjectIdentifierType(int index) { SignerInfo s = Signer(index); return s == null ? -1 : (int)s.SignerIdentifier.Type; }
-        public int GetNumSignedAttributes(int index) { SignerInfo s = Signer(index); return s == null ? -1 : s.SignedAttributes.Count; }
-        public string GetOIDSignedAttribute(int index, int index2) { return OID(SignedAttribute(index, index2)); }
-        public string GetNameSignedAttribute(int index, int index2) { return Name(SignedAttribute(index, index2)); }
-        public string GetValueSignedAttribute(int index, int index2) { return Value(SignedAttribute(index, index2)); }
-        public int GetNumUnSignedAttributes(int index) { SignerInfo s = Signer(index); return s == null ? -1 : s.UnsignedAttributes.Count; }
-        public string GetOIDUnSignedAttribute(int index, int index2) { return OID(UnsignedAttribute(index, index2)); }
-        public string GetNameUnSignedAttribute(int index, int index2) { return Name(UnsignedAttribute(index, index2)); }
-        public string GetValueUnSignedAttribute(int index, int index2) { return Value(UnsignedAttribute(index, index2)); }
+        public int GetIsDetached()
+        {
+            if (signedCms == null)
+            {
+                return -1;
+            }
+            if (detached)
+            {
+                return 1;
+            }
+            return 0;
+        }
+
+        public string GetOIDContentType()
+        {
+            if (signedCms == null)
+            {
+                return string.Empty;
+            }
+            return signedCms.ContentInfo.ContentType.Value;
+        }
+
+        public string GetNameContentType()
+        {
+            if (signedCms == null)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Name(signedCms.ContentInfo.ContentType.Value);
+        }
+
+        public int GetNumSignersInfo()
+        {
+            if (signers == null)
+            {
+                return -1;
+            }
+            return signers.Count;
+        }
+
+        public int GetSignerVersion(int index)
+        {
+            SignerInfo signer = Signer(index);
+            if (signer == null)
+            {
+                return -1;
+            }
+            return signer.Version;
+        }
+
+        public string GetOIDDigestAlgorithm(int index)
+        {
+            SignerInfo signer = Signer(index);
+            if (signer == null)
+            {
+                return string.Empty;
+            }
+            return signer.DigestAlgorithm.Value;
+        }
+
+        public string GetNameDigestAlgorithm(int index)
+        {
+            SignerInfo signer = Signer(index);
+            if (signer == null)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Name(signer.DigestAlgorithm.Value);
+        }
+
+        public string GetOIDDigestEncryptionAlgorithm(int index)
+        {
+            SignerInfo signer = Signer(index);
+            if (signer == null)
+            {
+                return string.Empty;
+            }
+            return signer.SignatureAlgorithm.Value;
+        }
+
+        public string GetNameDigestEncryptionAlgorithm(int index)
+        {
+            SignerInfo signer = Signer(index);
+            if (signer == null)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Name(signer.SignatureAlgorithm.Value);
+        }
+
+        public string GetEncryptedDigest(int index)
+        {
+            SignerInfo signer = Signer(index);
+            if (signer == null)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Hex(signer.GetSignature());
+        }
+
+        public int GetSubjectIdentifierType(int index)
+        {
+            SignerInfo signer = Signer(index);
+            if (signer == null)
+            {
+                return -1;
+            }
+            return (int)signer.SignerIdentifier.Type;
+        }
+
+        public int GetNumSignedAttributes(int index)
+        {
+            SignerInfo signer = Signer(index);
+            if (signer == null)
+            {
+                return -1;
+            }
+            return signer.SignedAttributes.Count;
+        }
+
+        public string GetOIDSignedAttribute(int index, int index2)
+        {
+            return OID(SignedAttribute(index, index2));
+        }
+
+        public string GetNameSignedAttribute(int index, int index2)
+        {
+            return Name(SignedAttribute(index, index2));
+        }
+
+        public string GetValueSignedAttribute(int index, int index2)
+        {
+            return Value(SignedAttribute(index, index2));
+        }
+
+        public int GetNumUnSignedAttributes(int index)
+        {
+            SignerInfo signer = Signer(index);
+            if (signer == null)
+            {
+                return -1;
+            }
+            return signer.UnsignedAttributes.Count;
+        }
+
+        public string GetOIDUnSignedAttribute(int index, int index2)
+        {
+            return OID(UnsignedAttribute(index, index2));
+        }
+
+        public string GetNameUnSignedAttribute(int index, int index2)
+        {
+            return Name(UnsignedAttribute(index, index2));
+        }
+
+        public string GetValueUnSignedAttribute(int index, int index2)
+        {
+            return Value(UnsignedAttribute(index, index2));
+        }
 
         /// <summary>
         /// 1 when every signature verifies, else 0.
@@ -159,13 +338,18 @@ namespace com.renterix.security
         }
 
         /// <summary>
-        /// As GetVerifyGlobalSignature, over the content of the file given.
+        /// As GetVerifyGlobalSignature, over the content of the file given when the container is
+        /// detached; an attached container is checked against the content it holds.
         /// </summary>
         public int GetVerifyGlobalSignatureWithContent(string path)
         {
             if (der == null)
             {
                 return -1;
+            }
+            if (!detached)
+            {
+                return GetVerifyGlobalSignature();
             }
             try
             {
@@ -180,27 +364,114 @@ namespace com.renterix.security
             }
         }
 
-        public int ExportSignerCert(int index, int contentType, string password, string path) { return ASN1Fields.Export(SignerCert(index), contentType, password, path); }
-        public string GetSignerCertBases(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.Bases); }
-        public string GetSignerCertCN(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.CN); }
-        public string GetSignerCertCRLDistritution(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.CRLDistritution); }
-        public int GetSignerCertExtCritical(int index, int index2) { return ASN1Fields.ExtCritical(ASN1Fields.Extensions(SignerCert(index)), index2); }
-        public string GetSignerCertExtName(int index, int index2) { return ASN1Fields.ExtName(ASN1Fields.Extensions(SignerCert(index)), index2); }
-        public string GetSignerCertExtOID(int index, int index2) { return ASN1Fields.ExtOID(ASN1Fields.Extensions(SignerCert(index)), index2); }
-        public string GetSignerCertExtValue(int index, int index2) { return ASN1Fields.ExtValue(ASN1Fields.Extensions(SignerCert(index)), index2); }
-        public string GetSignerCertHash(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.Hash); }
-        public string GetSignerCertHashAlgorithm(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.HashAlgorithm); }
-        public string GetSignerCertIssuer(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.Issuer); }
-        public string GetSignerCertNotAfter(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.NotAfter); }
-        public string GetSignerCertNotBefore(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.NotBefore); }
-        public int GetSignerCertNumExts(int index) { return ASN1Fields.NumExts(SignerCert(index)); }
-        public string GetSignerCertPublicKeyAlgorithm(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.PublicKeyAlgorithm); }
-        public string GetSignerCertPurposes(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.Purposes); }
-        public string GetSignerCertRoute(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.Route); }
-        public string GetSignerCertRSAPublicKey(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.RSAPublicKey); }
-        public string GetSignerCertSerialNumber(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.SerialNumber); }
-        public string GetSignerCertSignature(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.Signature); }
-        public string GetSignerCertSignatureAlgorithm(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.SignatureAlgorithm); }
-        public string GetSignerCertVersion(int index) { return ASN1Fields.Get(SignerCert(index), ASN1Fields.Version); }
+        public int ExportSignerCert(int index, int contentType, string password, string path)
+        {
+            return ASN1Fields.Export(SignerCert(index), contentType, password, path);
+        }
+
+        public string GetSignerCertBases(int index)
+        {
+            return ASN1Fields.Bases(SignerCert(index));
+        }
+
+        public string GetSignerCertCN(int index)
+        {
+            return ASN1Fields.CN(SignerCert(index));
+        }
+
+        public string GetSignerCertCRLDistritution(int index)
+        {
+            return ASN1Fields.CRLDistritution(SignerCert(index));
+        }
+
+        public int GetSignerCertExtCritical(int index, int index2)
+        {
+            return ASN1Fields.ExtCritical(ASN1Fields.Extensions(SignerCert(index)), index2);
+        }
+
+        public string GetSignerCertExtName(int index, int index2)
+        {
+            return ASN1Fields.ExtName(ASN1Fields.Extensions(SignerCert(index)), index2);
+        }
+
+        public string GetSignerCertExtOID(int index, int index2)
+        {
+            return ASN1Fields.ExtOID(ASN1Fields.Extensions(SignerCert(index)), index2);
+        }
+
+        public string GetSignerCertExtValue(int index, int index2)
+        {
+            return ASN1Fields.ExtValue(ASN1Fields.Extensions(SignerCert(index)), index2);
+        }
+
+        public string GetSignerCertHash(int index)
+        {
+            return ASN1Fields.Hash(SignerCert(index));
+        }
+
+        public string GetSignerCertHashAlgorithm(int index)
+        {
+            return ASN1Fields.HashAlgorithm(SignerCert(index));
+        }
+
+        public string GetSignerCertIssuer(int index)
+        {
+            return ASN1Fields.Issuer(SignerCert(index));
+        }
+
+        public string GetSignerCertNotAfter(int index)
+        {
+            return ASN1Fields.NotAfter(SignerCert(index));
+        }
+
+        public string GetSignerCertNotBefore(int index)
+        {
+            return ASN1Fields.NotBefore(SignerCert(index));
+        }
+
+        public int GetSignerCertNumExts(int index)
+        {
+            return ASN1Fields.NumExts(SignerCert(index));
+        }
+
+        public string GetSignerCertPublicKeyAlgorithm(int index)
+        {
+            return ASN1Fields.PublicKeyAlgorithm(SignerCert(index));
+        }
+
+        public string GetSignerCertPurposes(int index)
+        {
+            return ASN1Fields.Purposes(SignerCert(index));
+        }
+
+        public string GetSignerCertRoute(int index)
+        {
+            return ASN1Fields.Route(SignerCert(index));
+        }
+
+        public string GetSignerCertRSAPublicKey(int index)
+        {
+            return ASN1Fields.RSAPublicKey(SignerCert(index));
+        }
+
+        public string GetSignerCertSerialNumber(int index)
+        {
+            return ASN1Fields.SerialNumber(SignerCert(index));
+        }
+
+        public string GetSignerCertSignature(int index)
+        {
+            return ASN1Fields.Signature(SignerCert(index));
+        }
+
+        public string GetSignerCertSignatureAlgorithm(int index)
+        {
+            return ASN1Fields.SignatureAlgorithm(SignerCert(index));
+        }
+
+        public string GetSignerCertVersion(int index)
+        {
+            return ASN1Fields.Version(SignerCert(index));
+        }
     }
 }

@@ -11,7 +11,17 @@ namespace com.renterix.security
     {
         public int DecodeBase64(string base64)
         {
-            return Decodificar(() => Convert.FromBase64String(base64));
+            Reset();
+            try
+            {
+                Decode(Convert.FromBase64String(base64));
+                return 1;
+            }
+            catch (Exception)
+            {
+                Reset();
+                return -1;
+            }
         }
 
         /// <summary>
@@ -19,15 +29,10 @@ namespace com.renterix.security
         /// </summary>
         public int DecodeByPath(string path)
         {
-            return Decodificar(() => ASN1Fields.ReadInput(File.ReadAllBytes(path)));
-        }
-
-        private int Decodificar(Func<byte[]> leer)
-        {
             Reset();
             try
             {
-                Decode(leer());
+                Decode(ASN1Fields.ReadInput(File.ReadAllBytes(path)));
                 return 1;
             }
             catch (Exception)

@@ -61,8 +61,19 @@ namespace com.renterix.security
             failInfo = -1;
         }
 
-        public int GetStatus() { return status; }
-        public string GetStatusString() { return statusString; }
-        public int GetStatusPKIFailureInfo() { return failInfo; }
+        public int GetStatus()
+        {
+            return status;
+        }
+
+        public string GetStatusString()
+        {
+            return statusString;
+        }
+
+        public int GetStatusPKIFailureInfo()
+        {
+            return failInfo;
+        }
     }
 }

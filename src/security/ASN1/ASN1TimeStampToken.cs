@@ -25,7 +25,11 @@ namespace com.renterix.security
             }
             base.Decode(der);
             info = token.TokenInfo;
-            extensiones = info.HasExtensions ? ASN1Fields.Extensions(info.GetExtensions()) : new List<X509Extension>();
+            extensiones = new List<X509Extension>();
+            if (info.HasExtensions)
+            {
+                extensiones = ASN1Fields.Extensions(info.GetExtensions());
+            }
         }
 
         protected override void Reset()
@@ -35,53 +39,163 @@ namespace com.renterix.security
             extensiones = null;
         }
 
-        private string Get(Func<Rfc3161TimestampTokenInfo, string> getter)
+        public string GetOIDIdentifier()
         {
-            return info == null ? string.Empty : getter(info);
+            return GetOIDContentType();
         }
 
-        public string GetOIDIdentifier() { return GetOIDContentType(); }
-        public string GetOIDNameIdentifier() { return GetNameContentType(); }
-        public int GetVersion() { return info == null ? -1 : info.Version; }
-        public string GetPolicy() { return Get(i => i.PolicyId.Value); }
-        public string GethashAlgorithm() { return Get(i => ASN1Fields.Name(i.HashAlgorithmId.Value).ToUpperInvariant()); }
-        public string GethashedMessage() { return Get(i => ASN1Fields.Hex(i.GetMessageHash().ToArray())); }
-        public string GetSerialNumber() { return Get(i => ASN1Fields.Hex(i.GetSerialNumber().ToArray())); }
-        public string GetGenTime() { return Get(i => ASN1Fields.Time(i.Timestamp.UtcDateTime)); }
+        public string GetOIDNameIdentifier()
+        {
+            return GetNameContentType();
+        }
+
+        public int GetVersion()
+        {
+            if (info == null)
+            {
+                return -1;
+            }
+            return info.Version;
+        }
+
+        public string GetPolicy()
+        {
+            if (info == null)
+            {
+                return string.Empty;
+            }
+            return info.PolicyId.Value;
+        }
+
+        public string GethashAlgorithm()
+        {
+            if (info == null)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Name(info.HashAlgorithmId.Value).ToUpperInvariant();
+        }
+
+        public string GethashedMessage()
+        {
+            if (info == null)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Hex(info.GetMessageHash().ToArray());
+        }
+
+        public string GetSerialNumber()
+        {
+            if (info == null)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Hex(info.GetSerialNumber().ToArray());
+        }
+
+        public string GetGenTime()
+        {
+            if (info == null)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Time(info.Timestamp.UtcDateTime);
+        }
 
         /// <summary>
         /// The accuracy in microseconds, "" when the token gives none.
         /// </summary>
-        public string GetAccuracy() { return Get(i => i.AccuracyInMicroseconds.HasValue ? i.AccuracyInMicroseconds.ToString() : string.Empty); }
-        public int GetOrdering() { return info == null ? -1 : (info.IsOrdering ? 1 : 0); }
-        public string GetNonce() { return Get(i => i.GetNonce().HasValue ? ASN1Fields.Hex(i.GetNonce().Value.ToArray()) : string.Empty); }
+        public string GetAccuracy()
+        {
+            if (info == null)
+            {
+                return string.Empty;
+            }
+            if (!info.AccuracyInMicroseconds.HasValue)
+            {
+                return string.Empty;
+            }
+            return info.AccuracyInMicroseconds.Value.ToString();
+        }
+
+        public int GetOrdering()
+        {
+            if (info == null)
+            {
+                return -1;
+            }
+            if (info.IsOrdering)
+            {
+                return 1;
+            }
+            return 0;
+        }
+
+        public string GetNonce()
+        {
+            if (info == null)
+            {
+                return string.Empty;
+            }
+            ReadOnlyMemory<byte>? nonce = info.GetNonce();
+            if (!nonce.HasValue)
+            {
+                return string.Empty;
+            }
+            return ASN1Fields.Hex(nonce.Value.ToArray());
+        }
 
         /// <summary>
         /// The TSA's name: a directory name as text, any other form as hex.
         /// </summary>
         public string GetGeneralName()
         {
-            return Get(i =>
+            if (info == null)
             {
-                ReadOnlyMemory<byte>? name = i.GetTimestampAuthorityName();
-                if (!name.HasValue)
-                {
-                    return string.Empty;
-                }
-                AsnReader reader = new AsnReader(name.Value, AsnEncodingRules.DER);
-                if (reader.PeekTag().HasSameClassAndValue(new Asn1Tag(TagClass.ContextSpecific, 4)))
-                {
-                    AsnReader directoryName = reader.ReadSequence(new Asn1Tag(TagClass.ContextSpecific, 4, true));
-                    return new X500DistinguishedName(directoryName.ReadEncodedValue().ToArray()).Name;
-                }
-                return ASN1Fields.Hex(name.Value.ToArray());
-            });
+                return string.Empty;
+            }
+            ReadOnlyMemory<byte>? name = info.GetTimestampAuthorityName();
+            if (!name.HasValue)
+            {
+                return string.Empty;
+            }
+            AsnReader reader = new AsnReader(name.Value, AsnEncodingRules.DER);
+            if (reader.PeekTag().HasSameClassAndValue(new Asn1Tag(TagClass.ContextSpecific, 4)))
+            {
+                AsnReader directoryName = reader.ReadSequence(new Asn1Tag(TagClass.ContextSpecific, 4, true));
+                return new X500DistinguishedName(directoryName.ReadEncodedValue().ToArray()).Name;
+            }
+            return ASN1Fields.Hex(name.Value.ToArray());
         }
 
-        public int GetNumExts() { return extensiones == null ? -1 : extensiones.Count; }
-        public string GetExtOID(int index) { return ASN1Fields.ExtOID(extensiones, index); }
-        public string GetExtName(int index) { return ASN1Fields.ExtName(extensiones, index); }
-        public int GetExtCritical(int index) { return ASN1Fields.ExtCritical(extensiones, index); }
-        public string GetExtValue(int index) { return ASN1Fields.ExtValue(extensiones, index); }
+        public int GetNumExts()
+        {
+            if (extensiones == null)
+            {
+                return -1;
+            }
+            return extensiones.Count;
+        }
+
+        public string GetExtOID(int index)
+        {
+            return ASN1Fields.ExtOID(extensiones, index);
+        }
+
+        public string GetExtName(int index)
+        {
+            return ASN1Fields.ExtName(extensiones, index);
+        }
+
+        public int GetExtCritical(int index)
+        {
+            return ASN1Fields.ExtCritical(extensiones, index);
+        }
+
+        public string GetExtValue(int index)
+        {
+            return ASN1Fields.ExtValue(extensiones, index);
+        }
     }
 }
