@@ -72,7 +72,11 @@ namespace com.renterix
             try
             {
                 byte[] valor = new AuxFunctions().Hash(File.ReadAllBytes(pathFile), hash);
-                return valor == null ? null : Convert.ToBase64String(valor);
+                if (valor == null)
+                {
+                    return null;
+                }
+                return Convert.ToBase64String(valor);
             }
             catch (Exception)
             {

@@ -46,11 +46,16 @@ namespace com.renterix.security
         {
             switch (algorithm)
             {
-                case "MD5": return MD5.HashData(data);
-                case "SHA1": return SHA1.HashData(data);
-                case "SHA256": return SHA256.HashData(data);
-                case "SHA384": return SHA384.HashData(data);
-                case "SHA512": return SHA512.HashData(data);
+                case "MD5":
+                    return MD5.HashData(data);
+                case "SHA1":
+                    return SHA1.HashData(data);
+                case "SHA256":
+                    return SHA256.HashData(data);
+                case "SHA384":
+                    return SHA384.HashData(data);
+                case "SHA512":
+                    return SHA512.HashData(data);
             }
             return null;
         }
@@ -93,7 +98,18 @@ namespace com.renterix.security
 
         public bool IsEqualByteArray(byte[] a, byte[] b)
         {
-            return a != null && b != null && a.AsSpan().SequenceEqual(b);
+            if (a == null || b == null || a.Length != b.Length)
+            {
+                return false;
+            }
+            for (int i = 0; i < a.Length; i++)
+            {
+                if (a[i] != b[i])
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>
@@ -105,7 +121,11 @@ namespace com.renterix.security
             int evento = StartStadisticsEvent(ref eventsAux, StadisticsEventType.Hash);
             try
             {
-                SignedCms signedCms = attached ? new SignedCms() : new SignedCms(new ContentInfo(data), true);
+                SignedCms signedCms = new SignedCms();
+                if (!attached)
+                {
+                    signedCms = new SignedCms(new ContentInfo(data), true);
+                }
                 signedCms.Decode(pkcs7);
                 signedCms.CheckSignature(true);
                 if (attached)

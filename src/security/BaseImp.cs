@@ -67,7 +67,11 @@ namespace com.renterix.security
                     {
                         log.Delete();
                     }
-                    string origen = method == null ? string.Empty : method.DeclaringType.Name + "." + method.Name;
+                    string origen = string.Empty;
+                    if (method != null)
+                    {
+                        origen = method.DeclaringType.Name + "." + method.Name;
+                    }
                     File.AppendAllText(TSTConfigImp.logPath, DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ") + " " + origen + " " + message + Environment.NewLine);
                 }
                 catch (Exception)

@@ -5,15 +5,15 @@ namespace com.renterix.security
     /// </summary>
     public class Certificate
     {
-        public string Version { get; set; }
-        public string SerialNumber { get; set; }
-        public string Issuer { get; set; }
-        public string NotAfter { get; set; }
-        public string NotBefore { get; set; }
-        public string CN { get; set; }
-        public string HashAlgorithm { get; set; }
-        public string Hash { get; set; }
-        public string Purposes { get; set; }
-        public string AlternativeName { get; set; }
+        public string Version;
+        public string SerialNumber;
+        public string Issuer;
+        public string NotAfter;
+        public string NotBefore;
+        public string CN;
+        public string HashAlgorithm;
+        public string Hash;
+        public string Purposes;
+        public string AlternativeName;
     }
 }

@@ -23,12 +23,35 @@ namespace com.renterix.security
             certificado = X509CertificateLoader.LoadCertificate(raw);
         }
 
-        public int Version { get { return certificado.Version; } }
-        public string SerialNumber { get { return certificado.SerialNumber; } }
-        public string Issuer { get { return certificado.Issuer; } }
-        public string Subject { get { return certificado.Subject; } }
-        public DateTime NotBefore { get { return certificado.NotBefore; } }
-        public DateTime NotAfter { get { return certificado.NotAfter; } }
+        public int Version
+        {
+            get { return certificado.Version; }
+        }
+
+        public string SerialNumber
+        {
+            get { return certificado.SerialNumber; }
+        }
+
+        public string Issuer
+        {
+            get { return certificado.Issuer; }
+        }
+
+        public string Subject
+        {
+            get { return certificado.Subject; }
+        }
+
+        public DateTime NotBefore
+        {
+            get { return certificado.NotBefore; }
+        }
+
+        public DateTime NotAfter
+        {
+            get { return certificado.NotAfter; }
+        }
 
         public string GetHashAlgorithm()
         {
@@ -56,18 +79,33 @@ namespace com.renterix.security
                 List<string> usos = new List<string>();
                 foreach (Oid uso in eku.EnhancedKeyUsages)
                 {
-                    usos.Add(uso.FriendlyName ?? uso.Value);
+                    if (uso.FriendlyName != null)
+                    {
+                        usos.Add(uso.FriendlyName);
+                    }
+                    else
+                    {
+                        usos.Add(uso.Value);
+                    }
                 }
                 return string.Join(", ", usos);
             }
             X509KeyUsageExtension ku = cert.Extensions["2.5.29.15"] as X509KeyUsageExtension;
-            return ku == null ? string.Empty : ku.KeyUsages.ToString();
+            if (ku == null)
+            {
+                return string.Empty;
+            }
+            return ku.KeyUsages.ToString();
         }
 
         public string GetAlternativeName()
         {
             X509Extension san = certificado.Extensions["2.5.29.17"];
-            return san == null ? string.Empty : san.Format(false);
+            if (san == null)
+            {
+                return string.Empty;
+            }
+            return san.Format(false);
         }
 
         /// <summary>
@@ -75,7 +113,11 @@ namespace com.renterix.security
         /// </summary>
         public int IsRecognizedHardwareCertificate()
         {
-            return HasQcStatement(certificado, OidQcSSCD) ? 1 : 0;
+            if (HasQcStatement(certificado, OidQcSSCD))
+            {
+                return 1;
+            }
+            return 0;
         }
 
         /// <summary>
@@ -83,7 +125,11 @@ namespace com.renterix.security
         /// </summary>
         public int IsRegisterCertificate()
         {
-            return HasQcStatement(certificado, OidQcCompliance) ? 1 : 0;
+            if (HasQcStatement(certificado, OidQcCompliance))
+            {
+                return 1;
+            }
+            return 0;
         }
 
         private static bool HasQcStatement(X509Certificate2 cert, string statement)

@@ -11,50 +11,78 @@ namespace com.renterix.security
     {
         protected int ExtractZip(string zipFile, string targetDirectory)
         {
-            return Hacer(() => ZipFile.ExtractToDirectory(zipFile, targetDirectory, true));
+            try
+            {
+                ZipFile.ExtractToDirectory(zipFile, targetDirectory, true);
+                return 1;
+            }
+            catch (Exception)
+            {
+                return -1;
+            }
         }
 
         protected int CreateZipFromDirectory(string zipFile, string sourceDirectory)
         {
-            return Hacer(() =>
+            try
             {
                 File.Delete(zipFile);
                 ZipFile.CreateFromDirectory(sourceDirectory, zipFile);
-            });
+                return 1;
+            }
+            catch (Exception)
+            {
+                return -1;
+            }
         }
 
         protected int CreateZipFromFile(string zipFile, string file)
         {
-            return Hacer(() =>
+            try
             {
                 File.Delete(zipFile);
                 using (ZipArchive zip = ZipFile.Open(zipFile, ZipArchiveMode.Create))
                 {
                     zip.CreateEntryFromFile(file, Path.GetFileName(file));
                 }
-            });
+                return 1;
+            }
+            catch (Exception)
+            {
+                return -1;
+            }
         }
 
         protected int AddFiletoZip(string zipFile, string file)
         {
-            return Hacer(() =>
+            try
             {
                 using (ZipArchive zip = ZipFile.Open(zipFile, ZipArchiveMode.Update))
                 {
                     zip.CreateEntryFromFile(file, Path.GetFileName(file));
                 }
-            });
+                return 1;
+            }
+            catch (Exception)
+            {
+                return -1;
+            }
         }
 
         protected int RemoveFileFromZip(string zipFile, string entryName)
         {
-            return Hacer(() =>
+            try
             {
                 using (ZipArchive zip = ZipFile.Open(zipFile, ZipArchiveMode.Update))
                 {
                     zip.GetEntry(entryName).Delete();
                 }
-            });
+                return 1;
+            }
+            catch (Exception)
+            {
+                return -1;
+            }
         }
 
         /// <summary>
@@ -62,7 +90,7 @@ namespace com.renterix.security
         /// </summary>
         protected int AddDirectoryToZip(string zipFile, string directory)
         {
-            return Hacer(() =>
+            try
             {
                 string raiz = Path.GetDirectoryName(Path.GetFullPath(directory).TrimEnd(Path.DirectorySeparatorChar));
                 using (ZipArchive zip = ZipFile.Open(zipFile, ZipArchiveMode.Update))
@@ -72,14 +100,6 @@ namespace com.renterix.security
                         zip.CreateEntryFromFile(file, Path.GetRelativePath(raiz, file).Replace(Path.DirectorySeparatorChar, '/'));
                     }
                 }
-            });
-        }
-
-        private int Hacer(Action operacion)
-        {
-            try
-            {
-                operacion();
                 return 1;
             }
             catch (Exception)

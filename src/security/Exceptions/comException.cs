@@ -3,20 +3,13 @@ using System;
 namespace com.renterix.security.Exceptions
 {
     /// <summary>
-    /// An error with the library's numeric code.
+    /// An error that the library's classes throw; their callers give it a numeric code, which
+    /// nothing reads.
     /// </summary>
     public class comException : Exception
     {
-        private int code;
-
-        public int Code
-        {
-            get { return code; }
-        }
-
         public comException(string message, Exception inner, int code) : base(message, inner)
         {
-            this.code = code;
         }
     }
 }
