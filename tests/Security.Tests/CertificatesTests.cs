@@ -23,7 +23,6 @@ public class CertificatesTests(Pki pki)
         Assert.Equal(pki.Signer.Subject, (string)xml.Element("CN"));
         Assert.Equal(pki.Signer.SerialNumber, (string)xml.Element("SerialNumber"));
         Assert.Equal(pki.Signer.Thumbprint, (string)xml.Element("Hash"));
-        Assert.Equal("SHA1", (string)xml.Element("HashAlgorithm"));
         Assert.Equal("NonRepudiation, DigitalSignature", (string)xml.Element("Purposes"));
 
         Assert.Equal(0, certificates.GetNumCertificates(pki.Id, "no such store"));

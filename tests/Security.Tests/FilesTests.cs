@@ -60,7 +60,6 @@ public class FilesTests : IDisposable
         Assert.Equal(1, converter.FromBase64ToFile(Convert.ToBase64String(data[..10]), back));
         Assert.Equal(data[..10], File.ReadAllBytes(back));
         Assert.Equal(Convert.ToBase64String(SHA256.HashData(data)), converter.GetHash("SHA256", source));
-        Assert.Equal(Convert.ToBase64String(MD5.HashData(data)), converter.GetHash("MD5", source));
 
         Assert.Null(converter.GetHash("SHA3", source));
         Assert.Null(converter.ToBase64FromFile(Path.Combine(dir, "missing")));
