@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Formats.Asn1;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -24,6 +25,7 @@ namespace com.renterix
             get { return revocationTime; }
         }
         private byte[] CertID;
+        private byte[] Nonce;
         private string pathOCSPResponse = String.Empty;
 
         private string host;
@@ -116,7 +118,6 @@ namespace com.renterix
                     request.Method = "POST";
                     request.ContentType = "application/ocsp-request";
                     request.ContentLength = reqData.Length;
-                    request.Credentials = wp.Credentials;
 
                     Stream dataStream = request.GetRequestStream();
                     dataStream.Write(reqData, 0, reqData.Length);
@@ -250,7 +251,7 @@ namespace com.renterix
 
                 resLdap = Encoding.GetEncoding(1252).GetBytes(this.Response);
 
-                result = AnalizaLDAPResponse(resLdap);
+                result = AnalizaLDAPResponse(resLdap, certIssuer);
             }
             catch (Exception e)
             {
@@ -357,6 +358,7 @@ namespace com.renterix
                 // concatenar los dos arrays
                 b1.CopyTo(externalFieldRequest, 0);
                 b2.CopyTo(externalFieldRequest, b1.Length);
+                Nonce = b2;
                 
                 
 
@@ -421,7 +423,7 @@ namespace com.renterix
         }
 
 
-        private int AnalizaLDAPResponse(byte[] resLDAP)
+        private int AnalizaLDAPResponse(byte[] resLDAP, X509Certificate2 certIssuer)
         {
             WriteEventLog(GetResult(Literales._400020),
                              MethodInfo.GetCurrentMethod());
@@ -438,6 +440,20 @@ namespace com.renterix
             {
                 int estado = resLDAP[--p];
                 this.resultEvent = GetResult(Literales._400008(host,port,estado));
+
+                AddResultStadisticsEvent(ref eventsOCSPCommunication,
+                                              indexEventOCSPCommunication,
+                                              this.resultEvent);
+                WriteEventLog(this.resultEvent,
+                           MethodInfo.GetCurrentMethod());
+                return -1;
+            }
+
+            // Only a response signed for the issuer, that returns the request's nonce if it
+            // returns one, gives a status.
+            if (!VerificaRespuestaOCSP(resLDAP, certIssuer))
+            {
+                this.resultEvent = GetResult(Literales._400011);
 
                 AddResultStadisticsEvent(ref eventsOCSPCommunication,
                                               indexEventOCSPCommunication,
@@ -497,6 +513,144 @@ namespace com.renterix
             WriteEventLog(this.resultEvent,
                                MethodInfo.GetCurrentMethod());
             return -1;
+        }
+
+        /// <summary>
+        /// Checks the BasicOCSPResponse: signed by the issuer, or by a certificate in the response
+        /// that the issuer signed for OCSP signing (id-kp-OCSPSigning), and its nonce, if any,
+        /// equal to the request's.
+        /// </summary>
+        private bool VerificaRespuestaOCSP(byte[] resLDAP, X509Certificate2 certIssuer)
+        {
+            try
+            {
+                AsnReader response = new AsnReader(resLDAP, AsnEncodingRules.BER).ReadSequence();
+                response.ReadEnumeratedBytes();
+                AsnReader responseBytes = response.ReadSequence(new Asn1Tag(TagClass.ContextSpecific, 0, true)).ReadSequence();
+                responseBytes.ReadObjectIdentifier();
+                byte[] basic = responseBytes.ReadOctetString();
+
+                AsnReader basicResponse = new AsnReader(basic, AsnEncodingRules.BER).ReadSequence();
+                AsnReader data = basicResponse.ReadSequence();
+                if (data.PeekTag().HasSameClassAndValue(new Asn1Tag(TagClass.ContextSpecific, 0, true)))
+                {
+                    data.ReadEncodedValue();
+                }
+                // responderID, producedAt and responses; then the response extensions, if any.
+                data.ReadEncodedValue();
+                data.ReadEncodedValue();
+                data.ReadEncodedValue();
+                if (data.HasData)
+                {
+                    AuxFunctions af = new AuxFunctions();
+                    AsnReader extensions = data.ReadSequence(new Asn1Tag(TagClass.ContextSpecific, 1, true)).ReadSequence();
+                    while (extensions.HasData)
+                    {
+                        AsnReader extension = extensions.ReadSequence();
+                        string oid = extension.ReadObjectIdentifier();
+                        if (extension.PeekTag().HasSameClassAndValue(Asn1Tag.Boolean))
+                        {
+                            extension.ReadBoolean();
+                        }
+                        byte[] value = extension.ReadOctetString();
+                        if (oid == "1.3.6.1.5.5.7.48.1.2" && !af.IsEqualByteArray(value, Nonce))
+                        {
+                            return false;
+                        }
+                    }
+                }
+
+                if (VerificaFirma(basic, certIssuer))
+                {
+                    return true;
+                }
+                basicResponse.ReadEncodedValue();
+                basicResponse.ReadEncodedValue();
+                if (basicResponse.HasData)
+                {
+                    AsnReader certs = basicResponse.ReadSequence(new Asn1Tag(TagClass.ContextSpecific, 0, true)).ReadSequence();
+                    while (certs.HasData)
+                    {
+                        byte[] der = certs.ReadEncodedValue().ToArray();
+                        X509Certificate2 responder = X509CertificateLoader.LoadCertificate(der);
+                        if (EsResponderOCSP(responder) && VerificaFirma(der, certIssuer) && VerificaFirma(basic, responder))
+                        {
+                            return true;
+                        }
+                    }
+                }
+            }
+            catch (Exception exc)
+            {
+                WriteEventLog(GetResult(Literales._400017(host, port, exc.Message)),
+                           MethodInfo.GetCurrentMethod());
+            }
+            return false;
+        }
+
+        private bool EsResponderOCSP(X509Certificate2 certificado)
+        {
+            X509EnhancedKeyUsageExtension usos = certificado.Extensions["2.5.29.37"] as X509EnhancedKeyUsageExtension;
+            if (usos == null)
+            {
+                return false;
+            }
+            foreach (Oid uso in usos.EnhancedKeyUsages)
+            {
+                if (uso.Value == "1.3.6.1.5.5.7.3.9")
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Checks the signature of SEQUENCE { data, AlgorithmIdentifier, BIT STRING }, a
+        /// certificate or a BasicOCSPResponse, with the RSA or ECDSA key of the certificate.
+        /// </summary>
+        private bool VerificaFirma(byte[] firmado, X509Certificate2 firmante)
+        {
+            AsnReader reader = new AsnReader(firmado, AsnEncodingRules.BER).ReadSequence();
+            byte[] datos = reader.ReadEncodedValue().ToArray();
+            string algoritmo = reader.ReadSequence().ReadObjectIdentifier();
+            int unused;
+            byte[] firma = reader.ReadBitString(out unused);
+
+            HashAlgorithmName hash;
+            switch (algoritmo)
+            {
+                case "1.2.840.113549.1.1.5":
+                case "1.2.840.10045.4.1":
+                    hash = HashAlgorithmName.SHA1;
+                    break;
+                case "1.2.840.113549.1.1.11":
+                case "1.2.840.10045.4.3.2":
+                    hash = HashAlgorithmName.SHA256;
+                    break;
+                case "1.2.840.113549.1.1.12":
+                case "1.2.840.10045.4.3.3":
+                    hash = HashAlgorithmName.SHA384;
+                    break;
+                case "1.2.840.113549.1.1.13":
+                case "1.2.840.10045.4.3.4":
+                    hash = HashAlgorithmName.SHA512;
+                    break;
+                default:
+                    return false;
+            }
+
+            RSA rsa = firmante.GetRSAPublicKey();
+            if (rsa != null)
+            {
+                return rsa.VerifyData(datos, firma, hash, RSASignaturePadding.Pkcs1);
+            }
+            ECDsa ecdsa = firmante.GetECDsaPublicKey();
+            if (ecdsa != null)
+            {
+                return ecdsa.VerifyData(datos, firma, hash, DSASignatureFormat.Rfc3279DerSequence);
+            }
+            return false;
         }
 
         private int CalculaLongitudASN(byte[] cadena, int offset, ref int indice)

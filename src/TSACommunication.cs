@@ -145,7 +145,6 @@ namespace com.renterix
                     reqTSA.Method = "POST";
                     reqTSA.ContentType = "application/timestamp-query";
                     reqTSA.ContentLength = reqData.Length;
-                    reqTSA.Credentials = proxyWeb.Credentials;
 
                     Stream stOut = reqTSA.GetRequestStream();
                     stOut.Write(reqData, 0, reqData.Length);

@@ -109,6 +109,11 @@ public sealed partial class Pki
     HttpListener ocsp;
 
     /// <summary>
+    /// The PEM files (NAME.crt, NAME.key) the responder signs with.
+    /// </summary>
+    public string OcspSigner = "ca";
+
+    /// <summary>
     /// openssl's OCSP responder over the index, signing with the root. openssl 3.0 binds its own
     /// responder (-port) to every interface, so the requests come in here, on 127.0.0.1, and each
     /// is answered by openssl ocsp -reqin/-respout.
@@ -184,7 +189,7 @@ public sealed partial class Pki
         lock (hosts)
         {
             File.WriteAllBytes(PemPath("query.der"), request);
-            Openssl("ocsp", "-index", OcspIndex(), "-rsigner", "ca.crt", "-rkey", "ca.key", "-CA", "ca.crt", "-ndays", "1",
+            Openssl("ocsp", "-index", OcspIndex(), "-rsigner", OcspSigner + ".crt", "-rkey", OcspSigner + ".key", "-CA", "ca.crt", "-ndays", "1",
                 "-reqin", "query.der", "-respout", "answer.der");
             return File.ReadAllBytes(PemPath("answer.der"));
         }

@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using com.renterix;
 using Xunit;
 
@@ -44,6 +45,22 @@ public class RevocationTests(Pki pki) : IDisposable
         Assert.Equal(pki.RevokedAt.ToString("yyyyMMddHHmmss'Z'"), tsa.RevocationTime);
         Assert.Equal(-104, tsa.isRevoqued(pki.Signer, Pki.Config(("LDAP_HOST", $"http://127.0.0.1:{Pki.FreePort()}/"))));
         Assert.Equal(-101, tsa.isRevoqued(pki.Signer, ""));
+
+        X509Certificate2 responder = pki.Issue("Security Test Responder " + pki.Id, new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.9") }, true));
+        File.WriteAllText(pki.PemPath("responder.crt"), responder.ExportCertificatePem());
+        File.WriteAllText(pki.PemPath("responder.key"), responder.GetRSAPrivateKey().ExportPkcs8PrivateKeyPem());
+        try
+        {
+            foreach (var (signer, expected) in new[] { ("responder", 1), ("tsa", -104) })
+            {
+                pki.OcspSigner = signer;
+                Assert.Equal(expected, tsa.isRevoqued(pki.Signer, config));
+            }
+        }
+        finally
+        {
+            pki.OcspSigner = "ca";
+        }
     }
 
     [Fact]

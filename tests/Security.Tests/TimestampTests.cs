@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Pkcs;
@@ -50,6 +51,29 @@ public class TimestampTests(Pki pki) : IDisposable
         tsa.SetLDAPConf(TsaConfig());
         Assert.Equal(1, tsa.CreateTimeStamp("", 0, "", Convert.ToBase64String(sha256), "SHA256", 10, 2));
         AssertToken(tsa, sha256);
+
+        // A TSA that asks for a login gets none: the proxy's user and password are for the proxy.
+        var challenging = new HttpListener();
+        int port = Pki.FreePort();
+        challenging.Prefixes.Add($"http://127.0.0.1:{port}/");
+        challenging.Start();
+        var authorizations = new List<string>();
+        Task.Run(() =>
+        {
+            while (true)
+            {
+                HttpListenerContext context = challenging.GetContext();
+                authorizations.Add(context.Request.Headers["Authorization"]);
+                context.Response.StatusCode = 401;
+                context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"tsa\"");
+                context.Response.Close();
+            }
+        });
+        tsa.SetLDAPConf(Pki.Config(("PROXY_USER", "tester"), ("PROXY_PASSWORD", "secret")));
+        Assert.Equal(-1, tsa.CreateTimeStamp($"http://127.0.0.1:{port}/", port, "", Convert.ToBase64String(sha1), "SHA1", 10, 4));
+        challenging.Stop();
+        Assert.NotEmpty(authorizations);
+        Assert.All(authorizations, Assert.Null);
     }
 
     [Fact]
