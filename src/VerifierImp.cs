@@ -1260,7 +1260,7 @@ namespace com.renterix {
 			}
 
 			try {
-				ret = IVerifyXMLDSign(string.Empty, string.Empty, PathxmlFileSigned, verificationMethod, verificationMethodTimeStamp);
+				ret = IVerifyXMLDSign(string.Empty, string.Empty, PathxmlFileSigned, verificationMethod, verificationMethodTimeStamp, pathOCSPResponseSign);
 			}catch(Exception e){
 				resultEvent = GetResult(Literales._200005(e.Message));
 				this.EndStadisticsEvent(ref eventsVerifySign, indexEventVerifySign, resultEvent);

@@ -109,6 +109,14 @@ public class RevocationTests(Pki pki) : IDisposable
         Assert.Equal(1, tsa.CreateTimeStamp(pki.TsaUrl, pki.TsaHttpPort, "", Convert.ToBase64String(SHA1.HashData(content)), "SHA1", 10, 4));
         Assert.Equal(1, revoked.SetTimeStamp1(tsa.GetTimeStamp()));
         Assert.Equal(1, revoked.Verify(3, 2));
+
+        string xml = Path.Combine(dir, "doc.xml"), signedXml = Path.Combine(dir, "signed.xml"), saved = Path.Combine(dir, "xml-response.der");
+        File.WriteAllText(xml, "<doc/>");
+        Assert.Equal(1, new SignerImp().CreateXMLDSign(xml, signedXml, pki.SignerCN, 200, 4));
+        var xmlVerifier = new Verifier();
+        xmlVerifier.SetLDAPConf(config);
+        Assert.Equal(1, xmlVerifier.VerifyXMLDSign(signedXml, 3, 0, saved));
+        Assert.True(File.Exists(saved));
     }
 
     [Fact]
