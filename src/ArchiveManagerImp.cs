@@ -627,7 +627,7 @@ namespace com.renterix
             string path = this.folferOutput + "\\tmp00Z.tmp";
             try
             {
-                fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
+                fs = new FileStream(path, FileMode.Create, FileAccess.Write);
                 BufferedStream bufferedFile = new BufferedStream(fs);
                 bufferedFile.Write(fileData, 0, fileData.Length);
                 bufferedFile.Close();
@@ -682,6 +682,7 @@ namespace com.renterix
             catch (Exception exc)
             {
                 this.WriteEventLog(BaseImp.GetResult(Mensajes.Literales._900056(exc.Message)), MethodBase.GetCurrentMethod());
+                fs.Close();
                 error = (int)ErrorCodes.ERR_GENERIC_ERROR;
             }
             try
@@ -798,7 +799,7 @@ namespace com.renterix
                 }//End of for that exams all files that are in file
                 
                 this.WriteEventLog(BaseImp.GetResult(Mensajes.Literales._900061), MethodBase.GetCurrentMethod());
-                return (ascEnc.GetBytes(archRecuperados.ToString()));
+                return (System.Text.Encoding.GetEncoding("iso-8859-1").GetBytes(archRecuperados.ToString()));
             }
             catch (Exception exc)
             {

@@ -17,13 +17,14 @@ public class ArchiveManagerTests(Pki pki) : IDisposable
 
     /// <summary>
     /// A signed archive as ArchiveManagerImp reads it: the PKCS#7 block, whose signer carries the
-    /// signer XML in attribute 1.9.999.9, then the Base64 of a gzip'd GNU tar.
+    /// signer XML in attribute 1.9.999.9, then the Base64 of a gzip'd GNU tar, or the tar itself
+    /// with a signature over the files' contents.
     /// </summary>
-    string MakeArchive(bool damaged)
+    string MakeArchive(bool damaged, bool rawTar = false)
     {
         var tar = new MemoryStream();
-        using (var gzip = new GZipStream(tar, CompressionLevel.Optimal, true))
-        using (var writer = new TarWriter(gzip, TarEntryFormat.Gnu))
+        using (Stream target = rawTar ? tar : new GZipStream(tar, CompressionLevel.Optimal, true))
+        using (var writer = new TarWriter(target, TarEntryFormat.Gnu))
         {
             foreach (var (name, bytes) in new[] { ("a.png", Png), ("sub/b.txt", Encoding.ASCII.GetBytes("second file")) })
             {
@@ -36,7 +37,7 @@ public class ArchiveManagerTests(Pki pki) : IDisposable
             + "</NAME><TIMEASCII>" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "</TIMEASCII></SIGNER>\0";
         var value = new AsnWriter(AsnEncodingRules.DER);
         value.WriteOctetString(Encoding.Latin1.GetBytes(xml));
-        var cms = new SignedCms(new ContentInfo(data), true);
+        var cms = new SignedCms(new ContentInfo(rawTar ? Png.Concat(Encoding.ASCII.GetBytes("second file")).ToArray() : data), true);
         var cmsSigner = new CmsSigner(pki.Signer);
         cmsSigner.SignedAttributes.Add(new AsnEncodedData("1.9.999.9", value.Encode()));
         cms.ComputeSignature(cmsSigner);
@@ -45,7 +46,7 @@ public class ArchiveManagerTests(Pki pki) : IDisposable
 
         string path = Path.Combine(dir, "archive.sig");
         File.WriteAllText(path, "-----BEGIN PKCS7-----\r\n" + Convert.ToBase64String(pkcs7, Base64FormattingOptions.InsertLineBreaks)
-            + "\r\n-----END PKCS7-----\r\n" + Convert.ToBase64String(data, Base64FormattingOptions.InsertLineBreaks), Encoding.Latin1);
+            + "\r\n-----END PKCS7-----\r\n" + (rawTar ? Encoding.Latin1.GetString(data) : Convert.ToBase64String(data, Base64FormattingOptions.InsertLineBreaks)), Encoding.Latin1);
         return path;
     }
 
@@ -60,6 +61,7 @@ public class ArchiveManagerTests(Pki pki) : IDisposable
         Assert.Equal(Png, File.ReadAllBytes(Path.Combine(output, "a.png")));
         Assert.Equal("second file", File.ReadAllText(Path.Combine(output, "sub", "b.txt")));
         Assert.Equal(1, manager.VerifyArchive(archive, output, 2));
+        Assert.Equal(1, manager.VerifyArchive(MakeArchive(false, true), output, 2));
 
         string signers = null;
         Assert.Equal(1, manager.GetSignersData(archive, ref signers));
