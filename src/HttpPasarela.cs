@@ -27,7 +27,7 @@ namespace com.renterix
                 proxyip = proxyentry.AddressList[0];
                 int portproxy = int.Parse(port);
                 proxyendpoint = new IPEndPoint(proxyip, portproxy);
-                mysocket = new System.Net.Sockets.Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                mysocket = new System.Net.Sockets.Socket(proxyip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
                 mysocket.Connect(proxyendpoint);
 
                 string uidpwd = encodeUIDPWD(struid.ToString(), strpwd.ToString());
