@@ -1393,7 +1393,14 @@ namespace com.renterix
 			}
 			try
 			{
+				// Create clears and fills the statistics list; its events are added to this call's.
+				List<StadisticsEvent> eventsSignFinal = eventsCreateSign;
+				int indexEventSignFinal = indexEventCreateSign;
+				eventsCreateSign = new List<StadisticsEvent>();
 				int returnValue  =	this.Create(flag, pathOCSPResponse);
+				CopyStadisticsEvent(eventsCreateSign, ref eventsSignFinal);
+				eventsCreateSign = eventsSignFinal;
+				indexEventCreateSign = indexEventSignFinal;
 
 				if (returnValue != 1)
 				{

@@ -956,7 +956,7 @@ namespace com.renterix
                     informClient(TimeStampStatus.VerifyingSignature);
 
                     // On this path the signature is checked after the certificate. A signature
-                    // failure returns -105 or -102 and does not clear the stored data.
+                    // failure returns -105 or -102 and clears the stored data.
                     resVerif = VerificarTimeStamp(TimeStamp);
 
                     if (resVerif != 1)
@@ -967,6 +967,8 @@ namespace com.renterix
                         stadistics = CreateXMLStatictics(eventsVerifyTimeStamp);
 
                         WriteEventLog(resultEvent, MethodBase.GetCurrentMethod());
+
+                        LimpiaDatos();
                         return resVerif;
                     }
 
