@@ -543,17 +543,9 @@ namespace com.renterix
                 if (data.HasData)
                 {
                     AuxFunctions af = new AuxFunctions();
-                    AsnReader extensions = data.ReadSequence(new Asn1Tag(TagClass.ContextSpecific, 1, true)).ReadSequence();
-                    while (extensions.HasData)
+                    foreach (X509Extension extension in ASN1Fields.Extensions(data.ReadSequence(new Asn1Tag(TagClass.ContextSpecific, 1, true))))
                     {
-                        AsnReader extension = extensions.ReadSequence();
-                        string oid = extension.ReadObjectIdentifier();
-                        if (extension.PeekTag().HasSameClassAndValue(Asn1Tag.Boolean))
-                        {
-                            extension.ReadBoolean();
-                        }
-                        byte[] value = extension.ReadOctetString();
-                        if (oid == "1.3.6.1.5.5.7.48.1.2" && !af.IsEqualByteArray(value, Nonce))
+                        if (extension.Oid.Value == "1.3.6.1.5.5.7.48.1.2" && !af.IsEqualByteArray(extension.RawData, Nonce))
                         {
                             return false;
                         }
