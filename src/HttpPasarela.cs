@@ -37,9 +37,9 @@ namespace com.renterix
                 mysocket.Send(bMsg, bMsg.Length, SocketFlags.None);
                 mysocket.Receive(recv, 500, SocketFlags.None);
                 string strproxy = System.Text.Encoding.ASCII.GetString(recv);
-                int serachstring = strproxy.IndexOf("200 Connection established");
+                int searchIndex = strproxy.IndexOf("200 Connection established");
                 
-                if (serachstring == -1)
+                if (searchIndex == -1)
                 {
                     return null;
                 }
@@ -60,9 +60,7 @@ namespace com.renterix
             string s = uid + ":" + pwd;
             byte[] bytes = System.Text.Encoding.UTF8.GetBytes(s);
             Base64Encoder encoder = new Base64Encoder(bytes);
-            StringBuilder myBuilder = new StringBuilder();
-            myBuilder.Append(encoder.GetEncoded());
-            return myBuilder.ToString();
+            return encoder.GetEncoded();
         }
 
     }

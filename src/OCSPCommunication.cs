@@ -127,12 +127,12 @@ namespace com.renterix
 
                     this.statusDescription = response.StatusDescription;
 
-                    Stream ii = response.GetResponseStream();
+                    Stream responseStream = response.GetResponseStream();
                     Encoding encode = System.Text.Encoding.GetEncoding(1252);
-                    StreamReader readStream = new StreamReader(ii, encode);
+                    StreamReader readStream = new StreamReader(responseStream, encode);
                     this.response = readStream.ReadToEnd();
                     response.Close();
-                    ii.Close();
+                    responseStream.Close();
                     readStream.Close();
                     break;
                 }
@@ -192,19 +192,19 @@ namespace com.renterix
             try
             {
                 OrganizationParser op = new OrganizationParser();
-                Organization orgg = op.parse(xml);
+                Organization orga = op.parse(xml);
 
 
 
-                this.Host = orgg.LDAP_HOST;
+                this.Host = orga.LDAP_HOST;
                 this.Port = Convert.ToInt64(op.parse(xml).LDAP_PORT, 10);
                 //Proxy no está implementado en C#
-                this.proxyHost = orgg.PROXY_HOST;
+                this.proxyHost = orga.PROXY_HOST;
                 this.proxyPort = 0;
                 if (op.parse(xml).PROXY_PORT != null && op.parse(xml).PROXY_PORT != String.Empty)
                     this.proxyPort = Convert.ToInt64(op.parse(xml).PROXY_PORT, 10);
-                this.proxyUsername = orgg.PROXY_USER;
-                this.proxyPassword = orgg.PROXY_PASSWORD;
+                this.proxyUsername = orga.PROXY_USER;
+                this.proxyPassword = orga.PROXY_PASSWORD;
 
                 revocationTime = String.Empty;
 
@@ -320,7 +320,7 @@ namespace com.renterix
             try
             {
                 byte[] objHashAlgorithm = { 0x30, 0x09, 0x06, 0x05, 0x2b, 0x0e, 0x03, 0x02, 0x1a, 0x05, 0x00 }; //SHA-1
-                byte[] b = new byte[22]; b[0] = 4; b[1] = 20; byte[] issueNameHash = b;
+                byte[] issueNameHash = new byte[22]; issueNameHash[0] = 4; issueNameHash[1] = 20;
 
                 X500DistinguishedName distinguishedName;
                 distinguishedName = certToCheck.IssuerName;
@@ -328,7 +328,7 @@ namespace com.renterix
                 byte[] subjectHash = af.Hash(subject, "SHA1");
                 subjectHash.CopyTo(issueNameHash, 2);
 
-                byte[] c = new byte[22]; c[0] = 4; c[1] = 20; byte[] publicKeyHash = c;
+                byte[] publicKeyHash = new byte[22]; publicKeyHash[0] = 4; publicKeyHash[1] = 20;
 
                 byte[] issuePK = certIssuer.GetPublicKey();
                 byte[] issuePKHash = af.Hash(issuePK, "SHA1");
@@ -349,16 +349,16 @@ namespace com.renterix
                 serialNumber.CopyTo(serialNumberHash, 0);
                 anySerial.CopyTo(serialNumberHash, 2);
 
-                byte[] b1 = new byte[] { 0xa2, 0x51, 0x30, 0x4f, 0x30, 0x4d, 0x06, 0x09, 0x2b, 0x06, 0x01, 0x05, 0x05, 0x07, 0x30, 0x01, 0x02, 0x04, 0x40 };
-                byte[] b2 = new byte[64];
+                byte[] nonceHeader = new byte[] { 0xa2, 0x51, 0x30, 0x4f, 0x30, 0x4d, 0x06, 0x09, 0x2b, 0x06, 0x01, 0x05, 0x05, 0x07, 0x30, 0x01, 0x02, 0x04, 0x40 };
+                byte[] nonce = new byte[64];
 
                 RandomNumberGenerator rng = RandomNumberGenerator.Create();
-                rng.GetBytes(b2);
-                byte[] externalFieldRequest = new byte[b2.Length + b1.Length];
+                rng.GetBytes(nonce);
+                byte[] externalFieldRequest = new byte[nonce.Length + nonceHeader.Length];
                 // concatenar los dos arrays
-                b1.CopyTo(externalFieldRequest, 0);
-                b2.CopyTo(externalFieldRequest, b1.Length);
-                Nonce = b2;
+                nonceHeader.CopyTo(externalFieldRequest, 0);
+                nonce.CopyTo(externalFieldRequest, nonceHeader.Length);
+                Nonce = nonce;
                 
                 
 
@@ -400,12 +400,7 @@ namespace com.renterix
                 TBSRequest[2] = (byte)TBS.Length;
                 TBS.CopyTo(TBSRequest, 3);
 
-                byte[] Request = TBSRequest;
-           
-            
-
-    
-                return Request;
+                return TBSRequest;
             }
             catch (Exception exc)
             {
@@ -462,7 +457,7 @@ namespace com.renterix
                            MethodInfo.GetCurrentMethod());
                 return -1;
             }
-            byte[] c = new byte[2]; c[0] = 0x80; byte[] fieldStatus = c;
+            byte[] fieldStatus = new byte[2]; fieldStatus[0] = 0x80;
 
             byte[] esPublico = new byte[CertID.Length + 2];
             Buffer.BlockCopy(CertID, 0, esPublico, 0, CertID.Length);
@@ -484,11 +479,11 @@ namespace com.renterix
                 return 1;
             }
 
-            byte[] c1 = new byte[1]; c1[0] = 0xa1; byte[] badFiedStatus = c1;
+            byte[] badFieldStatus = new byte[1]; badFieldStatus[0] = 0xa1;
 
             esPublico = new byte[CertID.Length + 1];
             Buffer.BlockCopy(CertID, 0, esPublico, 0, CertID.Length);
-            Buffer.BlockCopy(badFiedStatus, 0, esPublico, CertID.Length, badFiedStatus.Length);
+            Buffer.BlockCopy(badFieldStatus, 0, esPublico, CertID.Length, badFieldStatus.Length);
             sESPublico = af.FromBytesToString(esPublico);
             if (res.Contains(sESPublico))
             {
@@ -660,10 +655,10 @@ namespace com.renterix
                     break;
                 case 0x82:
                     {
-                        byte[] mp = new byte[2];
-                        mp[0] = cadena[offset + 2];
-                        mp[1] = cadena[offset + 3];
-                        longitud = af.FromBytesToInt(mp, 0, 2);
+                        byte[] lengthBytes = new byte[2];
+                        lengthBytes[0] = cadena[offset + 2];
+                        lengthBytes[1] = cadena[offset + 3];
+                        longitud = af.FromBytesToInt(lengthBytes, 0, 2);
                         indice = 3;
                     }
                     break;

@@ -1675,8 +1675,7 @@ namespace com.renterix
         {
         	int stadisticEvent = 0;
         	
-            DateTime otiempo = trustedTime;
-            if (certificate.NotBefore.CompareTo(otiempo) > -1)
+            if (certificate.NotBefore.CompareTo(trustedTime) > -1)
             {
             	resultEvent = GetResult(Mensajes.Literales._600008(
             				certificate.SerialNumber,certificate.NotBefore,certificate.NotAfter));
@@ -1687,7 +1686,7 @@ namespace com.renterix
 
                 return false;
             }
-            else if (certificate.NotAfter.CompareTo(otiempo) < 1)
+            else if (certificate.NotAfter.CompareTo(trustedTime) < 1)
             {
             	resultEvent = GetResult(Mensajes.Literales._600008(
             				certificate.SerialNumber,certificate.NotBefore,certificate.NotAfter));

@@ -150,9 +150,9 @@ namespace com.renterix
                     stOut.Write(reqData, 0, reqData.Length);
                     stOut.Close();
 
-                    HttpWebResponse reposneTSA = reqTSA.GetResponse() as HttpWebResponse;
-                    statusDescription = reposneTSA.StatusDescription;
-                    Stream stIn = reposneTSA.GetResponseStream();
+                    HttpWebResponse responseTSA = reqTSA.GetResponse() as HttpWebResponse;
+                    statusDescription = responseTSA.StatusDescription;
+                    Stream stIn = responseTSA.GetResponseStream();
 
                     //NOTA: La respuesta de la TSA se lee con la codificacion 1252
                     //      para conservar cada byte como un caracter.
@@ -160,7 +160,7 @@ namespace com.renterix
                     StreamReader sr = new StreamReader(stIn, encoding);
 
                     response = sr.ReadToEnd();
-                    reposneTSA.Close();
+                    responseTSA.Close();
                     stIn.Close();
                     sr.Close();
                     break;
@@ -310,11 +310,11 @@ namespace com.renterix
 
             AuxFunctions aux = new AuxFunctions();
 
-            String s = aux.FromBytesToString((byte[])messageImprintReqTSA);
-            String dd = aux.FromBytesToString((byte[])TSAResp);
+            String messageImprintText = aux.FromBytesToString(messageImprintReqTSA);
+            String responseText = aux.FromBytesToString(TSAResp);
 
 
-            if (!dd.Contains(s))
+            if (!responseText.Contains(messageImprintText))
             {
                 
                 resultEvent = GetResult(Literales._300006);
@@ -324,13 +324,11 @@ namespace com.renterix
             }
 
 
-            String hexValue = null;
             char[] tokenChar = null;
             // el '4' son: '02 58 00 00'
             int tokenLength = aux.FromBytesToInt(TSAResp, 11, 2) + 4;
             tokenChar = new char[tokenLength];
-            hexValue = aux.FromBytesToString(TSAResp);
-            hexValue.CopyTo(9, tokenChar, 0, tokenLength);
+            responseText.CopyTo(9, tokenChar, 0, tokenLength);
 
             //NOTA: Se fuerza la codificacion iso-8859-1 al pasar de caracteres a binario
             return Encoding.GetEncoding("iso-8859-1").GetBytes(tokenChar);
@@ -440,7 +438,7 @@ namespace com.renterix
         {
             //Estas secuencias de numeros que viene aqui son los famosos OID ,elementos que tienen un significado concreto, propios de X.509=PKI
             Byte[] Ver = { 0x02, 0x01, 0x01 };
-            Byte[] Polocicy = {0x01,0x01,0xff};
+            Byte[] CertReq = {0x01,0x01,0xff};
 
             Byte[] TSARequestHead = new byte [42];
           
@@ -452,7 +450,7 @@ namespace com.renterix
             Ver.CopyTo(TSARequestHead, idData.Length);
             messageImprintTag.CopyTo(TSARequestHead, idData.Length + Ver.Length);
             hashMD5.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length);
-            Polocicy.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length + hashMD5.Length);
+            CertReq.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length + hashMD5.Length);
             
             messageImprintReqTSA = null;
             messageImprintReqTSA = new byte[messageImprintTag.Length + hashMD5.Length];
@@ -480,7 +478,7 @@ namespace com.renterix
         private byte[] RequestTSAforSHA1(byte[] hashSHA1)
         {
             Byte[] Ver = { 0x02, 0x01, 0x01 };
-            Byte[] Polocicy = { 0x01, 0x01, 0xff };
+            Byte[] CertReq = { 0x01, 0x01, 0xff };
             Byte[] TSARequestHead = new byte[43];
          
             
@@ -493,7 +491,7 @@ namespace com.renterix
             Ver.CopyTo(TSARequestHead, idData.Length);
             messageImprintTag.CopyTo(TSARequestHead, idData.Length + Ver.Length);
             hashSHA1.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length);
-            Polocicy.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length + hashSHA1.Length);
+            CertReq.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length + hashSHA1.Length);
 
             messageImprintReqTSA = null;
             messageImprintReqTSA = new byte[messageImprintTag.Length + hashSHA1.Length];
@@ -521,7 +519,7 @@ namespace com.renterix
         private byte[] RequestTSAforSHA256(byte[] hashSHA256)
         {
             Byte[] Ver = { 0x02, 0x01, 0x01 };
-            Byte[] Polocicy = { 0x01, 0x01, 0xff };
+            Byte[] CertReq = { 0x01, 0x01, 0xff };
             Byte[] TSARequestHead = new byte[59];
           
             
@@ -533,7 +531,7 @@ namespace com.renterix
             Ver.CopyTo(TSARequestHead, idData.Length);
             messageImprintTag.CopyTo(TSARequestHead, idData.Length + Ver.Length);
             hashSHA256.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length);
-            Polocicy.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length + hashSHA256.Length);
+            CertReq.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length + hashSHA256.Length);
 
             messageImprintReqTSA = null;
             messageImprintReqTSA = new byte[messageImprintTag.Length + hashSHA256.Length];
@@ -564,7 +562,7 @@ namespace com.renterix
         {
             Byte[] Ver = { 0x02, 0x01, 0x01 };
             
-            Byte[] Polocicy = { 0x01, 0x01, 0xff };
+            Byte[] CertReq = { 0x01, 0x01, 0xff };
             Byte[] TSARequestHead = new byte [75];
            
             
@@ -576,7 +574,7 @@ namespace com.renterix
             Ver.CopyTo(TSARequestHead, idData.Length);
             messageImprintTag.CopyTo(TSARequestHead, idData.Length + Ver.Length);
             hashSHA384.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length);
-            Polocicy.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length + hashSHA384.Length);
+            CertReq.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length + hashSHA384.Length);
 
             messageImprintReqTSA = null;
             messageImprintReqTSA = new byte[messageImprintTag.Length + hashSHA384.Length];
@@ -605,7 +603,7 @@ namespace com.renterix
         private byte[] RequestTSAforSHA512(byte[] hashSHA512)
         {
             Byte[] Ver = { 0x02, 0x01, 0x01 };
-            Byte[] Polocicy = { 0x01, 0x01, 0xff };
+            Byte[] CertReq = { 0x01, 0x01, 0xff };
             Byte[] TSARequestHead = new byte[91];
           
             
@@ -617,7 +615,7 @@ namespace com.renterix
             Ver.CopyTo(TSARequestHead, idData.Length);
             messageImprintTag.CopyTo(TSARequestHead, idData.Length + Ver.Length);
             hashSHA512.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length);
-            Polocicy.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length + hashSHA512.Length);
+            CertReq.CopyTo(TSARequestHead, idData.Length + Ver.Length + messageImprintTag.Length + hashSHA512.Length);
 
             messageImprintReqTSA = null;
             messageImprintReqTSA = new byte[messageImprintTag.Length + hashSHA512.Length];
