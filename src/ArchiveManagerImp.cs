@@ -13,7 +13,7 @@ namespace com.renterix
 {
     public class ArchiveManagerImp : BaseImp, IArchiveManager
     {
-        private string folferOutput = string.Empty;
+        private string folderOutput = string.Empty;
         private byte[] ArchivePkcs7 = default(byte[]);
         private byte[] DataToBeVerifier = default(byte[]);
     
@@ -73,7 +73,7 @@ namespace com.renterix
             byte[] fileArchiveTemp = null;
             string fileName =string.Empty;
 
-            this.folferOutput = string.Empty;
+            this.folderOutput = string.Empty;
             this.ArchivePkcs7 = null;
             this.DataToBeVerifier = null;
             informClient(ArchiveManagerStatus.CheckingArguments);
@@ -103,7 +103,7 @@ namespace com.renterix
 
             //fin de comprobacion de errores
          
-            this.folferOutput = FolderOutput;
+            this.folderOutput = FolderOutput;
             int fileArchivePos = 0;
             while (FileInput.Length != 0)
             {
@@ -222,7 +222,7 @@ namespace com.renterix
             string fileName = string.Empty;
             this.ArchivePkcs7 = null;
             this.DataToBeVerifier = null;
-            this.folferOutput = string.Empty;
+            this.folderOutput = string.Empty;
             BufferOutput = string.Empty;
             StringBuilder xmlOutput = new StringBuilder();
             informClient(ArchiveManagerStatus.CheckingArguments);
@@ -321,7 +321,7 @@ namespace com.renterix
             this.WriteEventLog(BaseImp.GetResult(Mensajes.Literales._900031), MethodBase.GetCurrentMethod());
             AuxFunctions aux = new AuxFunctions();
 
-            int iniciio = 0;
+            int inicio = 0;
             int fin = 0;
 
             string fileString = aux.FromBytesToString(fileInput);
@@ -332,10 +332,10 @@ namespace com.renterix
                 return null;
             }
 
-            iniciio = fileString.IndexOf("-----BEGIN PKCS7-----") + "-----BEGIN PKCS7-----".Length;
+            inicio = fileString.IndexOf("-----BEGIN PKCS7-----") + "-----BEGIN PKCS7-----".Length;
             fin = fileString.IndexOf("-----END PKCS7-----");
 
-            string pkcs7B64 = fileString.Substring(iniciio, fin - iniciio);
+            string pkcs7B64 = fileString.Substring(inicio, fin - inicio);
             pkcs7B64 = this.DeleteReturnCode(pkcs7B64, true);
 
             byte[] pkcs7Binary = null;
@@ -530,7 +530,7 @@ namespace com.renterix
             try
             {
                 AuxFunctions aux = new AuxFunctions();
-                int iniciio = 0;
+                int inicio = 0;
 
                 string fileString = aux.FromBytesToString(fileInput);
 
@@ -540,9 +540,9 @@ namespace com.renterix
                     return null;
                 }
 
-                iniciio = fileString.IndexOf("-----END PKCS7-----") + "-----END PKCS7-----".Length;
+                inicio = fileString.IndexOf("-----END PKCS7-----") + "-----END PKCS7-----".Length;
 
-                fileString = fileString.Substring(iniciio, fileString.Length - iniciio);
+                fileString = fileString.Substring(inicio, fileString.Length - inicio);
                 if (fileString.Length < 5)
                 {
                     return null;
@@ -624,7 +624,7 @@ namespace com.renterix
             int error = (int)ErrorCodes.ERR_GENERIC_ERROR;
             FileStream fs;
             byte[] fileSaveData;
-            string path = this.folferOutput + "\\tmp00Z.tmp";
+            string path = this.folderOutput + "\\tmp00Z.tmp";
             try
             {
                 fs = new FileStream(path, FileMode.Create, FileAccess.Write);
@@ -788,7 +788,7 @@ namespace com.renterix
                         return null;
                     }
 
-                    if (aux.creaFile(this.folferOutput, nombreFile, archOriginal) != 1)
+                    if (aux.creaFile(this.folderOutput, nombreFile, archOriginal) != 1)
                     {
                         return null;
                     }
@@ -818,7 +818,7 @@ namespace com.renterix
         {
             if (string.IsNullOrEmpty(fileName) || Path.IsPathRooted(fileName))
                 return false;
-            string baseFolder = Path.GetFullPath(this.folferOutput);
+            string baseFolder = Path.GetFullPath(this.folderOutput);
             if (!baseFolder.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 baseFolder += Path.DirectorySeparatorChar;
             string target = Path.GetFullPath(Path.Combine(baseFolder, fileName));

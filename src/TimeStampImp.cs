@@ -630,7 +630,7 @@ namespace com.renterix
                 TimeStamp_Subject = certificateTimeStamp.Subject;
                 // The requested hash is passed as detached content to the SignedCms decoder. The
                 // time itself is still taken from the raw bytes.
-                TimeStamp_Time = ExtractDataFromPkcs7(TimeStamp, 20, regTSA);
+                TimeStamp_Time = ExtractDataFromPkcs7(TimeStamp, (int)DatosPKCS7.TimeData, regTSA);
 
                 // Flag 1 runs both the validity-at-time check and the revocation check. Flag 2
                 // runs only the validity check, flag 3 only revocation, and flag 4 neither.
@@ -909,7 +909,7 @@ namespace com.renterix
 
                         // Verification has no original hash, so the token is decoded with its
                         // content attached.
-                        TimeStamp_Time = ExtractDataFromPkcs7(TimeStamp, 20, null);
+                        TimeStamp_Time = ExtractDataFromPkcs7(TimeStamp, (int)DatosPKCS7.TimeData, null);
 
                         informClient(TimeStampStatus.GettingTimeFromTSA);
 
@@ -1065,8 +1065,8 @@ namespace com.renterix
             SignedCms signedCms = null;
 
             #region Declaraciones Interdatos
-            byte valor = 24;//0x18; //24
-            byte valor2 = 15;// 0x0F
+            byte generalizedTimeTag = 24;//0x18; //24
+            byte generalizedTimeLength = 15;// 0x0F
 
             #endregion
 
@@ -1090,7 +1090,6 @@ namespace com.renterix
                 signedCms.CheckHash();
 
                 nsignerInfos = signedCms.SignerInfos;
-                nsignerInfos = signedCms.SignerInfos;
 
                 nsignerInfos.GetEnumerator();
                 // Only the first signer is used. CopyTo throws if there is more than one signer,
@@ -1110,7 +1109,7 @@ namespace com.renterix
                     case (int)DatosPKCS7.TimeData:
                         //OCTET STRING Primer Octet string= 24 15 50 48 +FECHA EN FORMATO YYYYMMMDDHHMMSS
 
-                        for (int i = 0; i + 2 + valor2 <= pkcs7Data.Length; i++)
+                        for (int i = 0; i + 2 + generalizedTimeLength <= pkcs7Data.Length; i++)
                         {
                             // Scans the raw token bytes for a DER GeneralizedTime header: tag 24
                             // (0x18), length 15, then the digits "20" (0x32 0x30). The 15 bytes
@@ -1118,19 +1117,19 @@ namespace com.renterix
                             // YYYYMMDDHHMMSSZ. The first match in byte order wins, so any earlier
                             // GeneralizedTime of that length is returned instead of the token's
                             // time.
-                            if (pkcs7Data[i] == valor
-                                && pkcs7Data[i + 1] == valor2
+                            if (pkcs7Data[i] == generalizedTimeTag
+                                && pkcs7Data[i + 1] == generalizedTimeLength
                                 && pkcs7Data[i + 2] == 0x32
                                 && pkcs7Data[i + 3] == 0x30)
                             {
-                                // The buffer is valor2 bytes long because the length byte matched
+                                // The buffer is generalizedTimeLength bytes long because the length byte matched
                                 // above is always 15. For example, with a match at i = 100, bytes
                                 // 102..116 are copied.
-                                byte[] octet2 = new byte[valor2];
-                                Buffer.BlockCopy(pkcs7Data, i + 2, octet2, 0, valor2);
+                                byte[] generalizedTime = new byte[generalizedTimeLength];
+                                Buffer.BlockCopy(pkcs7Data, i + 2, generalizedTime, 0, generalizedTimeLength);
                                 WriteEventLog(GetResult(Mensajes.Literales._800015), MethodBase.GetCurrentMethod());
 
-                                return auxFunctions.FromBytesToString(octet2);
+                                return auxFunctions.FromBytesToString(generalizedTime);
                             }
                         }
 

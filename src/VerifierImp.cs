@@ -498,15 +498,15 @@ namespace com.renterix {
                 return MyConstantsSign.NotValid_BadArguments_Input;
             }
 
-            int retMessagge = auxVerify(certificateSigner, verificationMethod, verificationMethodTimeStamp, MyConstantsSign.PKCS7_SIGN, pathOCSPResponseSign,pathOCSPResponseTS);
+            int retCode = auxVerify(certificateSigner, verificationMethod, verificationMethodTimeStamp, MyConstantsSign.PKCS7_SIGN, pathOCSPResponseSign,pathOCSPResponseTS);
 
-            if (retMessagge != MyConstantsSign.Valid)
+            if (retCode != MyConstantsSign.Valid)
             {
                 resultEvent = GetResult(Literales._200003);
                 EndStadisticsEvent(ref eventsVerifySign, indexEventVerifySign, resultEvent);
                 stadistics = CreateXMLStatictics(eventsVerifySign);
                 WriteEventLog(resultEvent, MethodBase.GetCurrentMethod());
-                return retMessagge;
+                return retCode;
             }
 
             // gett signedCms sign which is going to be verified
@@ -811,14 +811,14 @@ namespace com.renterix {
                 return MyConstantsSign.NotValid_BadArguments_Input;
             }
 
-            int retMessagge = auxVerify(certificateSigner, flag, verificationMethodTimeStamp, MyConstantsSign.PKCS7_SIGN, pathOCSPResponseSign, pathOCSPResponseTS);
+            int retCode = auxVerify(certificateSigner, flag, verificationMethodTimeStamp, MyConstantsSign.PKCS7_SIGN, pathOCSPResponseSign, pathOCSPResponseTS);
 
-            if (retMessagge != MyConstantsSign.Valid)
+            if (retCode != MyConstantsSign.Valid)
             {
                 EndStadisticsEvent(ref eventsVerifySign, indexEventVerifySign);
                 stadistics = CreateXMLStatictics(eventsVerifySign);
                 WriteEventLog(GetResult(Literales._200003), MethodBase.GetCurrentMethod());
-                return retMessagge;
+                return retCode;
             }
 
             try
@@ -1166,7 +1166,7 @@ namespace com.renterix {
 				certificateTimeStamp = tsImp.ExtractCertificateFromPkcs7(TimeStamp);
 				TimeStamp_Subject = certificateTimeStamp.Subject;
 
-				TimeStamp_Time = tsImp.ExtractDataFromPkcs7(TimeStamp, 20, null);
+				TimeStamp_Time = tsImp.ExtractDataFromPkcs7(TimeStamp, (int)DatosPKCS7.TimeData, null);
 
 				WriteEventLog(GetResult(Literales._200032), MethodBase.GetCurrentMethod());
 			}
@@ -1414,7 +1414,7 @@ namespace com.renterix {
 		private SignedXml GetSignedXmlFromFiles(string xmlSig, string xmlFileOriginal, string xmlFileWithSignature)
 		{
 			SignedXml xmlSigned = null;
-			XmlNodeList xmlNodeLis = null;
+			XmlNodeList xmlNodeList = null;
 			try {
 				if (xmlSig.Trim() != String.Empty && xmlSig != null) {
 					// first load signature
@@ -1423,7 +1423,7 @@ namespace com.renterix {
 					xmlDoc.XmlResolver = null;
 					xmlDoc.LoadXml(xmlSig);
 
-					xmlNodeLis = xmlDoc.GetElementsByTagName("Signature");
+					xmlNodeList = xmlDoc.GetElementsByTagName("Signature");
 
 					if (xmlFileOriginal.Trim() != String.Empty && xmlFileOriginal != null) {
 						XmlDocument doc1 = new XmlDocument();
@@ -1442,17 +1442,17 @@ namespace com.renterix {
 						}
 						if (xmlDoc.GetElementsByTagName(doc1.DocumentElement.Name).Count !=0) { //no generated xmldsig --> find Root name in Signature
 							xmlSigned = new SignedXml(doc1);
-							xmlSigned.Signature.LoadXml((XmlElement)xmlNodeLis[0]);
+							xmlSigned.Signature.LoadXml((XmlElement)xmlNodeList[0]);
 							WriteEventLog(GetResult(Literales._200064), MethodBase.GetCurrentMethod());
 						}
 						else if (xmlDoc.GetElementsByTagName("Transforms").Count !=0) { //Remote Signature and generated with TorroMex and detached --> Find node Transforms
 							xmlSigned = new SignedXml(doc1);
-							xmlSigned.Signature.LoadXml((XmlElement)xmlNodeLis[0]);
+							xmlSigned.Signature.LoadXml((XmlElement)xmlNodeList[0]);
 							WriteEventLog(GetResult(Literales._200065), MethodBase.GetCurrentMethod());
 						}
 						else { // no reference to input file --> Remote Signature
 							xmlSigned = new SignedXml();
-							xmlSigned.Signature.LoadXml((XmlElement)xmlNodeLis[0]);
+							xmlSigned.Signature.LoadXml((XmlElement)xmlNodeList[0]);
 							WriteEventLog(GetResult(Literales._200066), MethodBase.GetCurrentMethod());
 						}
 					}
@@ -1480,21 +1480,21 @@ namespace com.renterix {
 						return null;
 					}
 
-					xmlNodeLis = doc2.GetElementsByTagName("Signature");
+					xmlNodeList = doc2.GetElementsByTagName("Signature");
 
 					if (doc2.GetElementsByTagName("Transforms").Count != 0  && doc2.DocumentElement.Name != "Signature") { //file signed with detached -> search Transforms node
 						xmlSigned = new SignedXml(doc2);
-						xmlSigned.Signature.LoadXml((XmlElement)xmlNodeLis[0]);
+						xmlSigned.Signature.LoadXml((XmlElement)xmlNodeList[0]);
 						WriteEventLog(GetResult(Literales._200064), MethodBase.GetCurrentMethod());
 					}
 					else if (doc2.GetElementsByTagName("Object").Count != 0 && doc2.DocumentElement.Name == "Signature") { // attached TorroMex --> search xades node
 						xmlSigned = new SignedXml(doc2);
-						xmlSigned.Signature.LoadXml((XmlElement)xmlNodeLis[0]);
+						xmlSigned.Signature.LoadXml((XmlElement)xmlNodeList[0]);
 						WriteEventLog(GetResult(Literales._200065), MethodBase.GetCurrentMethod());
 					}
 					else { // remote file attached
 						xmlSigned = new SignedXml();
-						xmlSigned.Signature.LoadXml((XmlElement)xmlNodeLis[0]);
+						xmlSigned.Signature.LoadXml((XmlElement)xmlNodeList[0]);
 						WriteEventLog(GetResult(Literales._200066), MethodBase.GetCurrentMethod());
 					}
 				}
@@ -1507,11 +1507,11 @@ namespace com.renterix {
 			{ 
 				//keyinfo extract public key
 				//give values to X509Certificate and value of signature
-				xmlNodeLis = xmlSigned.GetXml().GetElementsByTagName("X509Certificate");
-				certificateSignerXML = new X509Certificate2(Convert.FromBase64String(xmlNodeLis.Item(0).InnerText));
+				xmlNodeList = xmlSigned.GetXml().GetElementsByTagName("X509Certificate");
+				certificateSignerXML = new X509Certificate2(Convert.FromBase64String(xmlNodeList.Item(0).InnerText));
 				xml_Subject = certificateSignerXML.Subject;
-				xmlNodeLis = xmlSigned.GetXml().GetElementsByTagName("SignatureValue");
-				xml_EncryptedDigest = Convert.FromBase64String(xmlNodeLis.Item(0).InnerText);
+				xmlNodeList = xmlSigned.GetXml().GetElementsByTagName("SignatureValue");
+				xml_EncryptedDigest = Convert.FromBase64String(xmlNodeList.Item(0).InnerText);
 				WriteEventLog(GetResult(Literales._200070), MethodBase.GetCurrentMethod());
 			} catch (Exception e) {
                 WriteEventLog(GetResult(Literales._200071(e.Message)), MethodBase.GetCurrentMethod());
