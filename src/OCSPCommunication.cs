@@ -105,6 +105,14 @@ namespace com.renterix
             {
                 IWebProxy wp = System.Net.WebRequest.GetSystemWebProxy();
 
+                // The system proxy is one object for the whole process: a call that goes
+                // through it takes a proxy of its own, so that it keeps its own login.
+                Uri ocspUri = new Uri(host);
+                if (!wp.IsBypassed(ocspUri))
+                {
+                    wp = new WebProxy(wp.GetProxy(ocspUri));
+                }
+
                 if (proxyUsername == null || proxyUsername == String.Empty || proxyUsername.Trim().Length == 0)
                     proxyUsername = CredentialCache.DefaultNetworkCredentials.UserName;
                 if (proxyPassword == null || proxyPassword == String.Empty || proxyPassword.Trim().Length == 0)

@@ -124,6 +124,14 @@ namespace com.renterix
 
                     IWebProxy proxyWeb = WebRequest.GetSystemWebProxy();
 
+                    // The system proxy is one object for the whole process: a call that goes
+                    // through it takes a proxy of its own, so that it keeps its own login.
+                    Uri tsaUri = new Uri(host);
+                    if (!proxyWeb.IsBypassed(tsaUri))
+                    {
+                        proxyWeb = new WebProxy(proxyWeb.GetProxy(tsaUri));
+                    }
+
                     if (proxy_username == null || proxy_username == string.Empty || proxy_username.Trim().Length == 0)
                     {
                         // este 'if' es para computadoras que tengan el User de la red.

@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
@@ -74,6 +75,26 @@ public class TimestampTests(Pki pki) : IDisposable
         challenging.Stop();
         Assert.NotEmpty(authorizations);
         Assert.All(authorizations, Assert.Null);
+
+        // Through the system proxy (http_proxy: tinyproxy), in a new process, each call goes with its own proxy login.
+        (int proxyPort, string user, string password) = pki.Proxy;
+        var start = new ProcessStartInfo("dotnet", [typeof(TimestampTests).Assembly.Location, pki.TsaUrl, pki.TsaHttpPort.ToString(), user, password]) { RedirectStandardOutput = true };
+        start.Environment["http_proxy"] = $"http://127.0.0.1:{proxyPort}";
+        using Process calls = Process.Start(start);
+        Assert.Equal("-1 1", calls.StandardOutput.ReadToEnd().Trim());
+    }
+
+    /// <summary>
+    /// dotnet Security.Tests.dll TSA_URL TSA_PORT USER PASSWORD: a timestamp without the proxy login, then one with it; prints both results.
+    /// </summary>
+    static void Main(string[] args)
+    {
+        string hash = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(args[0])));
+        var without = new TimeStampImp();
+        var with = new TimeStampImp();
+        with.SetLDAPConf(Pki.Config(("PROXY_USER", args[2]), ("PROXY_PASSWORD", args[3])));
+        int first = without.CreateTimeStamp(args[0], int.Parse(args[1]), "", hash, "SHA1", 10, 4);
+        Console.WriteLine(first + " " + with.CreateTimeStamp(args[0], int.Parse(args[1]), "", hash, "SHA1", 10, 4));
     }
 
     [Fact]
