@@ -103,15 +103,7 @@ namespace com.renterix
             bool esPrimeraVez = true;
             while (true)
             {
-                IWebProxy wp = System.Net.WebRequest.GetSystemWebProxy();
-
-                // The system proxy is one object for the whole process: a call that goes
-                // through it takes a proxy of its own, so that it keeps its own login.
-                Uri ocspUri = new Uri(host);
-                if (!wp.IsBypassed(ocspUri))
-                {
-                    wp = new WebProxy(wp.GetProxy(ocspUri));
-                }
+                IWebProxy wp = GetProxyOfCall(host);
 
                 if (proxyUsername == null || proxyUsername == String.Empty || proxyUsername.Trim().Length == 0)
                     proxyUsername = CredentialCache.DefaultNetworkCredentials.UserName;

@@ -122,15 +122,7 @@ namespace com.renterix
                     // PROPIEDADES DE PROXY
                     // ----------------------------------------
 
-                    IWebProxy proxyWeb = WebRequest.GetSystemWebProxy();
-
-                    // The system proxy is one object for the whole process: a call that goes
-                    // through it takes a proxy of its own, so that it keeps its own login.
-                    Uri tsaUri = new Uri(host);
-                    if (!proxyWeb.IsBypassed(tsaUri))
-                    {
-                        proxyWeb = new WebProxy(proxyWeb.GetProxy(tsaUri));
-                    }
+                    IWebProxy proxyWeb = GetProxyOfCall(host);
 
                     if (proxy_username == null || proxy_username == string.Empty || proxy_username.Trim().Length == 0)
                     {

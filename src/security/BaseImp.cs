@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Xml;
@@ -133,6 +134,22 @@ namespace com.renterix.security
                 raiz.Add(elemento);
             }
             return raiz.ToString();
+        }
+
+        /// <summary>
+        /// The system proxy for a request to host. The system proxy is one object for the whole
+        /// process: a call that goes through it gets a proxy of its own, so that it keeps its own
+        /// login.
+        /// </summary>
+        internal static IWebProxy GetProxyOfCall(string host)
+        {
+            IWebProxy proxy = WebRequest.GetSystemWebProxy();
+            Uri uri = new Uri(host);
+            if (!proxy.IsBypassed(uri))
+            {
+                proxy = new WebProxy(proxy.GetProxy(uri));
+            }
+            return proxy;
         }
 
         public string SerializeObject(object o, Type t)
